@@ -1,0 +1,56 @@
+using LearningDiary.Droid;
+using System.Globalization;
+using System.Threading;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(Localize))]
+
+namespace LearningDiary.Droid
+{
+    public class Localize : ILocalize
+    {
+        private System.Globalization.CultureInfo _ci = null;
+
+        #region ILocalize implementation
+
+        /// <summary>
+        /// Reads the device locale once and caches it; later calls return the same culture even if
+        /// the device language changes.
+        /// </summary>
+        public System.Globalization.CultureInfo GetCurrentCultureInfo()
+        {
+            if (_ci == null)
+            {
+                Java.Util.Locale androidLocale = Java.Util.Locale.Default;
+                _setLocal(androidLocale);
+                System.Console.WriteLine("android:" + androidLocale.ToString());
+            }
+            return _ci;
+        }
+
+        public void SetLocale(string name)
+        {
+            _setLocal(name);
+            // Sets both cultures so formatting and resource lookup follow the chosen language on
+            // this thread only.
+            Thread.CurrentThread.CurrentCulture = _ci;
+            Thread.CurrentThread.CurrentUICulture = _ci;
+        }
+
+        #endregion
+
+        private void _setLocal(Java.Util.Locale local)
+        {
+            // Java locales use underscores, as in en_US, while .NET cultures expect en-US.
+            var s = local.ToString().Replace("_", "-");
+            _setLocal(s);
+        }
+
+        private void _setLocal(string name)
+        {
+            // Throws CultureNotFoundException for a name .NET does not know.
+            CultureInfo ci = new CultureInfo(name);
+            _ci = ci;
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using Android.Widget;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using LearningDiary.Droid;
+using Android.Media;
+using System.IO;
+using Android.OS;
+
+[assembly: Dependency(typeof(RecordAudio))]
+
+namespace LearningDiary.Droid
+{
+    public class RecordAudio : IRecordAudio
+    {
+        private MediaRecorder recorder;
+
+        public void StartRecorder(int duration)
+        {
+            try
+            {
+                // Writes to public external storage, which needs storage and microphone
+                // permissions granted beforehand.
+                string rootAddrees = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "ILDDirectory");
+                string dir_audio = Path.Combine(rootAddrees, "ILDAudios");
+                if (!Directory.Exists(dir_audio))
+                {
+                    Directory.CreateDirectory(dir_audio);
+                }
+                // The name uses a .mp3 extension, but the content is AMR-NB in a 3GPP container.
+                // Second-resolution timestamps mean two starts within one second overwrite the
+                // same file.
+                string fullPath = Path.Combine(dir_audio, "audio" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".mp3");
+                // The duration argument is ignored; recording runs until StopRecorder.
+                recorder = new MediaRecorder();
+                recorder.SetAudioSource(AudioSource.Mic);
+                recorder.SetOutputFormat(OutputFormat.ThreeGpp);
+                recorder.SetAudioEncoder(AudioEncoder.AmrNb);
+                recorder.SetOutputFile(fullPath);
+                recorder.Prepare();
+                recorder.Start();
+            }
+            catch (Exception e)
+            {
+                // Failures are only logged, and the recorder field may be left holding an
+                // unprepared instance.
+                Console.Out.WriteLine(e.StackTrace);
+            }
+        }
+
+        public void StopRecorder()
+        {
+            if (recorder != null)
+            {
+                // Stop throws if recording never actually started, for example after a failed
+                // Prepare.
+                recorder.Stop();
+                recorder.Reset();
+                recorder.Release();
+                recorder = null;
+            }
+        }
+
+        /// <summary>
+        /// Recording begins synchronously; the returned task is already complete and does not wait
+        /// for the recording to end.
+        /// </summary>
+        public Task StartAsync(int duration)
+        {
+            StartRecorder(duration);
+            TaskCompletionSource<object> tks = new TaskCompletionSource<object>();
+            tks.SetResult(null);
+            return tks.Task;
+        }
+
+        public void Stop()
+        {
+            StopRecorder();
+        }
+    }
+
+}
