@@ -1,9 +1,7 @@
 using System;
 using Acr.UserDialogs;
 using LearningDiary.Resources;
-using LearningDiary.Shared.Models;
 using Xamarin.Forms;
-using MyPreferencesViewModel = LearningDiaryShared.ViewModels.MyPreferencesViewModel;
 
 namespace LearningDiary
 {

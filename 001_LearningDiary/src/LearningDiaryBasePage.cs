@@ -135,6 +135,32 @@ namespace LearningDiary
 		}   
 
 		/// <summary>
+		/// Records a video with the camera and saves it to the album, as CameraButtonClicked does
+		/// for a photo.
+		/// </summary>
+		public async Task VideoButtonClicked(object sender, EventArgs args)
+		{
+			await Plugin.Media.CrossMedia.Current.Initialize();
+			if (!await RequestCameraPermission())
+			{
+				return;
+			}
+
+			var MediaService = Plugin.Media.CrossMedia.Current;
+
+			if (!MediaService.IsCameraAvailable || !MediaService.IsTakeVideoSupported)
+			{
+				await DisplayAlert(LearningDiary.Resources.AppResources.Failed, LearningDiary.Resources.AppResources.NoCameraAvailable, LearningDiary.Resources.AppResources.Ok);
+				return;
+			}
+
+			await MediaService.TakeVideoAsync(new Plugin.Media.Abstractions.StoreVideoOptions
+			{
+				SaveToAlbum = true
+			});
+		}
+
+		/// <summary>
 		/// This method pushes/presents the App's Global master page
 		/// </summary>
 		/// <param name="sender">Sender.</param>

@@ -20,7 +20,7 @@ namespace LearningDiary
     /// </summary>
     public class NetHttp
     {
-        private string BaseUri = "https://api.journalhost.example/";
+        private string BaseUri = Environment.GetEnvironmentVariable("LEARNINGDIARY_API_URL") ?? "https://api.journalhost.example/";
         /// <summary>
         /// The token used to authenticate user.
         /// </summary>

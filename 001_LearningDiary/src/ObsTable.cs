@@ -1,7 +1,6 @@
 using SQLiteNetExtensions.Attributes;
 using SQLite;
 using Xamarin.Forms;
-using LearningDiary.Helpers;
 
 namespace LearningDiary
 {   

@@ -8,7 +8,6 @@ using Xamarin;
 using XLabs.Forms.Behaviors;
 using FFImageLoading.Forms;
 using Xamarin.Forms.Xaml;
-using ILDCommon.Models;
 using System.ComponentModel;
 
 namespace LearningDiary

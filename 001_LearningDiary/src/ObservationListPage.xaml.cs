@@ -11,8 +11,10 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Connectivity;
 using System.Linq;
+using System.Net.Http;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Rg.Plugins.Popup.Extensions;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
@@ -37,8 +39,8 @@ namespace LearningDiary
         private NativeListView ObservationListView;
         private Frame connectionStatusBar;
 
-        private Medium _selectedMedia;
-        public Medium SelectedMedia
+        private Media _selectedMedia;
+        public Media SelectedMedia
         {
             get
             {
@@ -56,8 +58,8 @@ namespace LearningDiary
             }
         }
 
-        private Child _selectedChild;
-        public Child SelectedChild
+        private Pupil _selectedChild;
+        public Pupil SelectedChild
         {
             get
             {
@@ -73,8 +75,8 @@ namespace LearningDiary
             }
         }
 
-        private ObservableCollection<Child> _selectedChildren = new ObservableCollection<Child>();
-        public ObservableCollection<Child> SelectedChildren
+        private ObservableCollection<Pupil> _selectedChildren = new ObservableCollection<Pupil>();
+        public ObservableCollection<Pupil> SelectedChildren
         {
             get { return _selectedChildren; }
             set
@@ -85,6 +87,18 @@ namespace LearningDiary
                 OnPropertyChanged();
             }
         }
+
+        public ObservableCollection<ObsTableForView> ObservationList
+        {
+            get { return PortfolioViewModel.Instance.ObservationList; }
+        }
+
+        public ObservableCollection<Media> SelectedMedias
+        {
+            get { return PortfolioViewModel.Instance.SelectedMedias; }
+        }
+
+        public Observation SelectedObservation { get; set; }
 
         public ObservationListPage()
         {
@@ -136,7 +150,7 @@ namespace LearningDiary
                 VerticalOptions = LayoutOptions.Center
             };
             menuLayout.GestureRecognizers.Add(menuTap);
-            menuLayout.Children.Add(new Image
+            ((Layout<View>)menuLayout).Children.Add(new Image
             {
                 Aspect = Aspect.AspectFill,
                 Source = "menu.png",
@@ -499,7 +513,7 @@ namespace LearningDiary
             ObservationListView.SetBinding(ListView.ItemsSourceProperty, "ObservationList");
             ObservationListView.ItemSelected += ObservationListView_ItemTapped;
             ObservationListView.Refreshing += ObservationListView_Refreshing;
-            ObservationListView.ItemTemplate = new DataTemplate(CreateObservationItemTemplateContent);
+            ObservationListView.ItemTemplate = new DataTemplate(CreateObservationCell);
             Grid.SetRow(ObservationListView, 2);
 
             // footer
@@ -599,6 +613,116 @@ namespace LearningDiary
             }
         }
 
+        private object CreateListTemplateContent()
+        {
+            return LoadDataTemplate().CreateContent();
+        }
+
+        /// <summary>
+        /// A media item of the form: its thumbnail.
+        /// </summary>
+        private object CreateMediaItemTemplateContent()
+        {
+            var image = new Image { Aspect = Aspect.AspectFill, WidthRequest = 75, HeightRequest = 75 };
+            image.SetBinding(Image.SourceProperty, "ThumbnailImage");
+            return image;
+        }
+
+        /// <summary>
+        /// A tagged child of the form: picture and name.
+        /// </summary>
+        private object CreateChildItemTemplateContent()
+        {
+            var image = new Image { WidthRequest = 40, HeightRequest = 40 };
+            image.SetBinding(Image.SourceProperty, "PupilImage");
+            var name = new Label { HorizontalTextAlignment = TextAlignment.Center };
+            name.SetBinding(Label.TextProperty, "PupilName");
+            return new StackLayout { Children = { image, name } };
+        }
+
+        /// <summary>
+        /// A photo of a portfolio observation; tapping it opens the picture.
+        /// </summary>
+        private View CreateMediaItemView()
+        {
+            var image = new CachedImage { Aspect = Aspect.AspectFill, WidthRequest = 100, HeightRequest = 100 };
+            image.SetBinding(CachedImage.SourceProperty, "ImageSource");
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += MediaClicked;
+            image.GestureRecognizers.Add(tap);
+            return image;
+        }
+
+        async void MediaClicked(object sender, EventArgs e)
+        {
+            var photo = (ObsPhotoTable)((BindableObject)sender).BindingContext;
+            var mediaDir = DependencyService.Get<IMediaManager>().GetMediaDirectory();
+            await Navigation.PushModalAsync(new ImageViewerPage { Image = Path.Combine(mediaDir, photo.PhotoThumbnailPath) }, false);
+        }
+
+        /// <summary>
+        /// Toggles this user's like of the tapped observation; the icon changes once the server
+        /// has it.
+        /// </summary>
+        async void LikeClicked(object sender, EventArgs e)
+        {
+            var observation = (ObsTableForView)((BindableObject)sender).BindingContext;
+            bool isLike = !observation.IsLike;
+            var data = new Dictionary<string, object> { ["ObsID"] = observation.ObsID, ["IsLike"] = isLike };
+            var result = await NetHttp.Instance.CallPost("like", JsonConvert.SerializeObject(data));
+            if (!result.ContainsKey("error"))
+            {
+                observation.IsLike = isLike;
+            }
+        }
+
+        async void commentsClicked(object sender, EventArgs e)
+        {
+            var observation = (ObsTableForView)((BindableObject)sender).BindingContext;
+            var page = new ObservationCommentsPage(observation.Comments)
+            {
+                ObservationID = observation.ObsID,
+                PupilID = observation.ObsPupilID,
+                PupilName = observation.ObsPupilName
+            };
+            await Navigation.PushPopupAsync(page);
+        }
+
+        async void nextStepClicked(object sender, EventArgs e)
+        {
+            var observation = (ObsTableForView)((BindableObject)sender).BindingContext;
+            await Navigation.PushPopupAsync(new ObservationNextStepPage { NextSteps = observation.NextSteps });
+        }
+
+        async void assessmentsClicked(object sender, EventArgs e)
+        {
+            var observation = (ObsTableForView)((BindableObject)sender).BindingContext;
+            await Navigation.PushPopupAsync(new ObservationAssessmentsPage { Assessments = observation.Assessments });
+        }
+
+        /// <summary>
+        /// Copies a picture into the media directory as fileName, writes its thumbnail and records
+        /// it as a Media.
+        /// </summary>
+        private async Task<Media> AddMediaFile(string path, string fileName)
+        {
+            var mediaManager = DependencyService.Get<IMediaManager>();
+            await mediaManager.CopyFile(path, Path.Combine(mediaManager.GetMediaDirectory(), fileName));
+            var media = DatabaseManager.AddMediaFromPath(fileName);
+            await mediaManager.WriteThumbnail(media.GetFullPath(), 250, 250, media.GetThumbsPath());
+            return media;
+        }
+
+        private bool IsObservationForToday()
+        {
+            return this.datePicker.Date.Date == DateTime.Now.Date;
+        }
+
+        private string ObsForToday()
+        {
+            return DateTime.Now.ToString("D");
+        }
+
         protected void SetTranslations()
         {
             // The values 1, 1, 0.4 equal #FFFF66, the same yellow the alert frame is built with.
@@ -615,19 +739,45 @@ namespace LearningDiary
             }
         }
 
+        /// <summary>
+        /// Closes the observation form and shows the portfolio list with the unsent banner.
+        /// </summary>
         public void ShowObservationsListPanel()
         {
+            this.editGrid.IsVisible = false;
+            this.toggleObsButton.Text = "+ Add home observation...";
+            this.toggleObsButton.TextColor = Color.FromHex("#0865F0");
+            this.TitleLabel.Text = ObsForToday();
+            this.datePicker.IsEnabled = true;
+            this.ContentGrid.BackgroundColor = Color.White;
+            updateSentStatus();
+        }
+
+        /// <summary>
+        /// The banner shows while observations wait to be sent and the form is closed; the
+        /// connection bar shows while offline.
+        /// </summary>
+        public void updateSentStatus()
+        {
+            this.sendAlertGrid.IsVisible = !this.editGrid.IsVisible && PortfolioViewModel.Instance.UnsentObservations.Count > 0;
+            this.connectionStatusBar.IsVisible = !App.IsConnected();
         }
 
         // note this is called when we return to the observation list panel
         protected async void RefreshObservationList()
         {
-            if (this.ObservationListView != null && App.ObservationDb != null)
+            if (this.ObservationListView != null && this.ObservationListView.ItemsSource == null)
             {
-                // Only observations not yet marked done are listed. Nothing is assigned when the
-                // page or database is not yet available.
-                this.ObservationListView.ItemsSource = await App.ObservationDb.GetItemsNotDoneAsync();
+                // A pull to refresh dropped the rows: the portfolio is read again, which clears the
+                // unsent list, so the stored unsent observations are queued again.
+                await PortfolioViewModel.Instance.ReadObservationsForPupil(DatabaseManager.GetSettings().LastViewedPupilID);
+                foreach (var observation in DatabaseManager.GetAllObservation().Where(o => o.IsNeedSent && o.Pupils?.Count > 0))
+                {
+                    PortfolioViewModel.Instance.UnsentObservations.Add(observation);
+                }
+                this.ObservationListView.ItemsSource = this.ObservationList;
             }
+            updateSentStatus();
         }
 
         private void RefreshObservationList(object sender, System.EventArgs e)
@@ -667,8 +817,8 @@ namespace LearningDiary
         {
             // The popup receives the page's own collection instance, so children tagged there
             // appear directly in the bound childrenView.
-            var popup = new ObservationChildrenPopup(this.SelectedChildren);
-            await Navigation.PushPopupAsync(popup);
+            var popup = new TagChildrenPage { PageOption = ChildrenPageOption.Tag, SelectedChildren = this.SelectedChildren };
+            await Navigation.PushModalAsync(popup);
         }
 
         async void addMedia_ButtonClicked(Object sender, EventArgs e)
@@ -678,10 +828,10 @@ namespace LearningDiary
             if (CrossMedia.Current.IsCameraAvailable || CrossMedia.Current.IsPickPhotoSupported)
             {
                 // display action sheet for taking a photo or choosing from gallery
-                var action = await DisplayActionSheet(Translator.StaticTranslations["MediaSelectionAvailable"],
-                    Translator.StaticTranslations["Cancel"], null,
-                    Translator.StaticTranslations["MediaOptionPhotograph"],
-                    Translator.StaticTranslations["MediaOptionGallery"]);
+                var action = await DisplayActionSheet(Translate("MediaSelectionAvailable"),
+                    Translate("Cancel"), null,
+                    Translate("MediaOptionPhotograph"),
+                    Translate("MediaOptionGallery"));
 
                 // The switch compares against the literal words "Photograph" and "Gallery".
                 // DisplayActionSheet returns the translated button text, so a branch only runs
@@ -694,11 +844,11 @@ namespace LearningDiary
                         // we need both of these before requesting a media file as we need permissions before then
                         if (!CrossMedia.Current.IsTakePhotoSupported)
                         {
-                            await DisplayAlert(Translator.StaticTranslations["NoCameraTitle"], Translator.StaticTranslations["NoCamera"], "OK");
+                            await DisplayAlert(Translate("NoCameraTitle"), Translate("NoCamera"), "OK");
                         }
                         else if (CrossMedia.Current.IsTakePhotoSupported)
                         {
-                            UserDialogs.Instance.ShowLoading(Translator.StaticTranslations["WaitComment"]);
+                            UserDialogs.Instance.ShowLoading(Translate("WaitComment"));
                         }
 
                         // The hh in the name pattern is the 12-hour clock, so 14:05:09 gives
@@ -720,41 +870,19 @@ namespace LearningDiary
                             Directory = "LearningDiary",
                             Name = DateTime.Now.ToString("yyyyMMdd_hhmmss") + ".jpg"
                         });
-                        // if a mediaFile exists then add it  an acc
-                        // and create a medium object
+                        // if a mediaFile exists then copy it into the media directory
+                        // and create a media object
                         // against the observation
                         // and add to the transient medias collection
 
                         if (mediaFile != null)
                         {
-                            // The whole rotated image is read into memory. Its byte length becomes
-                            // the Medium's Size.
-                            var mediaFileBytes = ReadFully(mediaFile.GetStreamWithImageRotatedForExternalStorage());
-                            // Format "N" gives 32 hex digits with no hyphens. The same value is
-                            // the Medium Id and, with ".jpg" appended, the stored file name.
+                            // Format "N" gives 32 hex digits with no hyphens; with ".jpg" appended
+                            // it is the stored file name.
                             var imageId = Guid.NewGuid().ToString("N");
                             var fileName = imageId + ".jpg";
 
-                            var accessControlContext = App.GetAccessControlContext(App.LocationContext);
-                            var acc = new AccessControlledContent()
-                            {
-                                AccessControlId = accessControlContext.Id,
-                                FileName = fileName,
-                                Data = mediaFileBytes  // going to go into separate table - move to cloud storage
-                            };
-                            // The image bytes are saved before the Medium is built. The Medium
-                            // itself only holds the filename, id and size that point at this
-                            // stored content.
-                            await App.AccessControlledContentDb.SaveItemAsync(acc);
-
-                            SelectedMedia = new Medium()
-                            {
-                                AccessControlId = accessControlContext.Id,
-                                Filename = fileName,
-                                Size = mediaFileBytes.Length,
-                                Id = imageId,
-                                MediaType = MediaType.Image,
-                            };
+                            SelectedMedia = await AddMediaFile(mediaFile.Path, fileName);
                             this.SelectedMedias.Add(this.SelectedMedia);
                             // The setter only raises a change when the reference differs.
                             // Resetting to null means the next photo is again a change, and
@@ -769,11 +897,11 @@ namespace LearningDiary
                         // we need both of these before requesting a media file as we need permissions before then
                         if (!CrossMedia.Current.IsPickPhotoSupported)
                         {
-                            await DisplayAlert(Translator.StaticTranslations["NoGalleryTitle"], Translator.StaticTranslations["NoGallery"], "OK");
+                            await DisplayAlert(Translate("NoGalleryTitle"), Translate("NoGallery"), "OK");
                         }
                         else if (CrossMedia.Current.IsPickPhotoSupported)
                         {
-                            UserDialogs.Instance.ShowLoading(Translator.StaticTranslations["WaitCommentGallery"]);
+                            UserDialogs.Instance.ShowLoading(Translate("WaitCommentGallery"));
                         }
                         // to provide small thumbnails and the ability to watermark when using the file system
                         // avoiding the fragmentation that would occur when reading in the whole image file
@@ -790,35 +918,16 @@ namespace LearningDiary
                             // Each ShowLoading call replaces the text of the dialog already open.
                             // HideLoading after the switch closes whichever message is showing.
                             UserDialogs.Instance.ShowLoading("Retrieving picked media...");
-                            var pickedMediaFileBytes = ReadFully((pickedMediaFile.GetStreamWithImageRotatedForExternalStorage()));
-                            UserDialogs.Instance.HideLoading();
-                            UserDialogs.Instance.ShowLoading("Retrieved picked media: " + pickedMediaFileBytes.Length + ".jpg");
                             var imageId = Guid.NewGuid().ToString("N");
                             var fileName = imageId + ".jpg";
 
-                            var accessControlContext = App.GetAccessControlContext(App.LocationContext);
-                            var acc = new AccessControlledContent()
-                            {
-                                AccessControlId = accessControlContext.Id,
-                                FileName = fileName,
-                                Data = pickedMediaFileBytes  // going to go into separate table
-                            };
-                            await App.AccessControlledContentDb.SaveItemAsync(acc);
-
-                            // if a mediaFile exists then add it to an acc
-                            // and create a medium object
+                            // if a mediaFile exists then copy it into the media directory
+                            // and create a media object
                             // against the observation
                             // and add to the transient medias collection
                             UserDialogs.Instance.ShowLoading("Building selected media...");
 
-                            SelectedMedia = new Medium()
-                            {
-                                AccessControlId = accessControlContext.Id,
-                                Filename = fileName,
-                                Size = pickedMediaFileBytes.Length,
-                                Id = imageId,
-                                MediaType = MediaType.Image,
-                            };
+                            SelectedMedia = await AddMediaFile(pickedMediaFile.Path, fileName);
                             UserDialogs.Instance.ShowLoading("Built selected media...");
                             this.SelectedMedias.Add(this.SelectedMedia);
                             UserDialogs.Instance.ShowLoading("Built selected medias...");
@@ -835,9 +944,8 @@ namespace LearningDiary
         }
 
         /// <summary>
-        /// A fresh observation is saved to the database at once with the current time and empty
-        /// media and children. It therefore appears in the unsent list before anything is filled
-        /// in.
+        /// Opens the form with a fresh observation at the current time and empty media and
+        /// children; Send stores and sends what is filled in.
         /// </summary>
         private async void AddObservation_Clicked(object sender, System.EventArgs e)
         {
@@ -850,42 +958,36 @@ namespace LearningDiary
             this.sendAlertGrid.IsVisible = false;
             this.toggleObsButton.Text = "■";
             this.toggleObsButton.TextColor = Color.Red;
-            this.TitleLabel.Text = Translator.StaticTranslations["NewObservation"];
+            this.TitleLabel.Text = Translate("NewObservation");
             this.datePicker.IsEnabled = false;
             this.ContentGrid.BackgroundColor = Color.CornflowerBlue;
 
-            var accessControlContext = App.GetAccessControlContext(App.LocationContext);
-
             Observation obs = new Observation();
 
-            obs.AccessControlId = accessControlContext.Id;
-            obs.IsDone = false;
-            obs.IsTemplate = false;
-            obs.ObservationType = Observation.TypeOfObservation.Observation;
-
-            obs.CreatorId = this.SelectedUser.Id;
+            obs.IsNeedSent = true;
 
             obs.DateTimeObserved = DateTime.Now;
             obs.DateTimeRecorded = DateTime.Now;
-            // The collections are copied here, so the Clear calls in ResetFields do not empty the
-            // saved observation.
-            obs.Media = new ObservableCollection<Medium>(this.SelectedMedias);
-            obs.Children = new ObservableCollection<Child>(this.SelectedChildren);
+            obs.Medias = new List<Media>(this.SelectedMedias);
+            obs.Pupils = new List<Pupil>(this.SelectedChildren);
 
             this.SelectedObservation = obs;
-            obs.Latitude = null;
-            obs.Longitude = null;
-
-            // The list is reloaded from the database rather than edited in place, so it shows
-            // exactly the records with IsDone false.
-            await App.ObservationDb.SaveItemAsync(this.SelectedObservation);
-            ObservationListView.ItemsSource = await App.ObservationDb.GetItemsNotDoneAsync();
-
-            this.ResetFields();
         }
 
 
+        /// <summary>
+        /// Sends every unsent observation in turn.
+        /// </summary>
         private async void SendButtonClick(Object sender, System.EventArgs e)
+        {
+            foreach (var observation in PortfolioViewModel.Instance.UnsentObservations.ToList())
+            {
+                this.SelectedObservation = observation;
+                await SendSelectedObservation();
+            }
+        }
+
+        private async Task SendSelectedObservation()
         {
             if (CrossConnectivity.Current.IsConnected)
             {
@@ -896,79 +998,72 @@ namespace LearningDiary
                     this.commentEntry.Unfocus();
                 }
 
-                // Location is cleared before sending, so the server never receives coordinates
-                // from this page.
-                this.SelectedObservation.Longitude = null;
-                this.SelectedObservation.Latitude = null;
                 // DateTimeCompleted is set locally, then overwritten with the server's value once
                 // a response arrives.
                 this.SelectedObservation.DateTimeCompleted = DateTime.Now;
                 ObservableCollection<Observation> sendObs = new ObservableCollection<Observation>();
                 // put in a collection for serialisation(as that's what REST service will expect - a collection
-                foreach (Medium m in this.SelectedObservation.Media) { m.Media = null; }
                 sendObs.Add(this.SelectedObservation);
                 try
                 {
                     // Disposing the loading dialog at the end of the using block closes it even
                     // when an exception leaves the block. The explicit Hide calls close it
                     // earlier, before toasts and alerts are shown.
-                    using (Acr.UserDialogs.UserDialogs.Instance.Loading(Translator.StaticTranslations["SendingObservation"]))
+                    using (Acr.UserDialogs.UserDialogs.Instance.Loading(Translate("SendingObservation")))
                     {
                         var jsonObs = JsonConvert.SerializeObject(sendObs);
                         try
                         {
-                            var responseObs = await App.RestService.PostData(jsonObs,
-                                Constants.PostValuationUrlFragment,
-                                this.SelectedUser.Email);
+                            var result = await NetHttp.Instance.CallPost("observation", jsonObs, this.SelectedObservation.Medias.ToArray());
+                            var responseObs = result.ContainsKey("data") ? result["data"] as string : null;
 
                             if (responseObs != null)
                             {
                                 // The request body is a one-element collection, but the response
-                                // is read back as a single Observation. Its Media list becomes the
+                                // is read back as a single Observation. Its Medias list becomes the
                                 // lookup source for the local media below.
                                 Observation respObs = JsonConvert.DeserializeObject<Observation>(responseObs);
                                 Debug.WriteLine(responseObs.ToString());
                                 // look up media from what is sent back
-                                Dictionary<String, Medium> observationMediaGuidMap = new Dictionary<string, Medium>();
-                                foreach (Medium m in respObs.Media)
+                                Dictionary<String, Media> observationMediaGuidMap = new Dictionary<string, Media>();
+                                foreach (Media m in respObs.Medias)
                                 {
-                                    // Dictionary.Add throws on a repeated Id. The exception
+                                    // Dictionary.Add throws on a repeated file name. The exception
                                     // propagates to the outer catch, which reports the observation
                                     // as not sent, and the local observation is kept.
-                                    observationMediaGuidMap.Add(m.Id, m);
+                                    observationMediaGuidMap.Add(m.FileName, m);
                                 }
 
                                 // remove all the existing media as done with a guid map  (match for thumbnails)
-                                foreach (Medium m in this.SelectedObservation.Media)
+                                foreach (Media m in this.SelectedObservation.Medias)
                                 {
-                                    Medium responseMedium;
-                                    // update the current media if there there is a matching id in the response
-                                    if (observationMediaGuidMap.TryGetValue(m.Id, out responseMedium))
+                                    Media responseMedium;
+                                    // update the current media if there there is a matching file in the response
+                                    if (observationMediaGuidMap.TryGetValue(m.FileName, out responseMedium))
                                     {
-                                        m.Filename = responseMedium.Filename;
+                                        m.MediaFileName = responseMedium.MediaFileName;
                                     }
                                     else
                                     {
-                                        // This call is not awaited, so the observation is deleted
-                                        // and the form reset while the content removal may still
-                                        // be running.
-                                        App.AccessControlledContentDb.DeleteItemByNameAsync(m.Filename);
+                                        // The server keeps its own copy, so the local file,
+                                        // thumbnail and row go.
+                                        DatabaseManager.DeleteMeida(m);
                                     }
                                 }
 
                                 this.SelectedObservation.DateTimeCompleted = respObs.DateTimeCompleted;
-                                this.SelectedObservation.ServerIpAddress = respObs.ServerIpAddress;
 
                                 // The local record is deleted only after the server has answered.
                                 // On a null response, an exception or no connection, it stays in
-                                // the database and remains in the not-done list for another try.
-                                await App.ObservationDb.DeleteItemAsync(this.SelectedObservation);
+                                // the database and remains in the unsent list for another try.
+                                DatabaseManager.DeleteObservation(this.SelectedObservation);
+                                PortfolioViewModel.Instance.UnsentObservations.Remove(this.SelectedObservation);
                                 this.ResetFields();
                                 UserDialogs.Instance.Loading().Hide();
                                 this.ShowObservationsListPanel();
                                 ToastConfig.Instance.SetMessageTextColor(System.Drawing.Color.Green);
                                 UserDialogs.Instance.Toast(
-                                    Translator.StaticTranslations["ObservationSent"]);
+                                    Translate("ObservationSent"));
                                 // we don't show the observation being sent (not needed really) we simply show the confirmation
                             }
                             else
@@ -976,22 +1071,22 @@ namespace LearningDiary
                                 UserDialogs.Instance.Loading().Hide();
                                 ToastConfig.Instance.SetMessageTextColor(System.Drawing.Color.Red);
                                 UserDialogs.Instance.Toast(
-                                    Translator.StaticTranslations["ObservationNotSent"]);
+                                    Translate("ObservationNotSent"));
                             }
                         }
                         catch (HttpIOException ex)
                         {
                             UserDialogs.Instance.Loading().Hide();
-                            await DisplayAlert(Translator.StaticTranslations["ObservationNotSent"],
+                            await DisplayAlert(Translate("ObservationNotSent"),
                                 ex.Message,
-                                Translator.StaticTranslations["OK"]);
+                                Translate("OK"));
                         }
                         catch (Exception ex)
                         {
                             UserDialogs.Instance.Loading().Hide();
-                            await DisplayAlert(Translator.StaticTranslations["ObservationNotSent"],
+                            await DisplayAlert(Translate("ObservationNotSent"),
                                 ex.Message,
-                                Translator.StaticTranslations["OK"]);
+                                Translate("OK"));
                         }
 
                     }
@@ -999,9 +1094,9 @@ namespace LearningDiary
                 catch (Exception ex)
                 {
                     UserDialogs.Instance.Loading().Hide();
-                    await DisplayAlert(Translator.StaticTranslations["ObservationNotSent"],
+                    await DisplayAlert(Translate("ObservationNotSent"),
                         ex.Message,
-                        Translator.StaticTranslations["OK"]);
+                        Translate("OK"));
                 }
 
                 return;
@@ -1013,7 +1108,7 @@ namespace LearningDiary
                 UserDialogs.Instance.Loading().Hide();
                 ToastConfig.Instance.SetMessageTextColor(System.Drawing.Color.Red);
                 UserDialogs.Instance.Toast(
-                    Translator.StaticTranslations["NoConnection"]
+                    Translate("NoConnection")
                 );
             }
         }
@@ -1027,8 +1122,6 @@ namespace LearningDiary
                 this.commentEntry.Unfocus();
             }
 
-            var accessControlContext = App.GetAccessControlContext(App.LocationContext);
-
             // The picker's date serves as both the observed and the recorded time. It keeps the
             // time of day that was set when the picker's Date was assigned, e.g. DateTime.Now in
             // ResetFields.
@@ -1036,10 +1129,7 @@ namespace LearningDiary
 
             Observation obs = new Observation();
 
-            obs.AccessControlId = accessControlContext.Id;
-            obs.IsDone = false;
-
-            obs.CreatorId = this.SelectedUser.Id;
+            obs.IsNeedSent = true;
 
             // A never-edited Entry has null Text. Storing "" keeps the saved Title and
             // ObservationText non-null.
@@ -1050,30 +1140,28 @@ namespace LearningDiary
             obs.ObservationText = this.commentEntry.Text == null ? "" : this.commentEntry.Text;
             obs.DateTimeObserved = currentDateTime;
             obs.DateTimeRecorded = currentDateTime;
-            // These are copies, for the same reason as in AddObservation_Clicked: ResetFields
-            // clears the page's collections right after saving.
-            obs.Media = new ObservableCollection<Medium>(this.SelectedMedias);
-            obs.Children = new ObservableCollection<Child>(this.SelectedChildren);
+            // These are copies: ResetFields clears the page's collections right after saving.
+            obs.Medias = new List<Media>(this.SelectedMedias);
+            obs.Pupils = new List<Pupil>(this.SelectedChildren);
 
             this.SelectedObservation = obs;
-            obs.Latitude = null;
-            obs.Longitude = null;
 
-            // Saving leaves IsDone false, so the observation stays in the unsent list until a send
-            // succeeds and deletes it.
-            await App.ObservationDb.SaveItemAsync(this.SelectedObservation);
-            ObservationListView.ItemsSource = await App.ObservationDb.GetItemsNotDoneAsync();
+            // Saving leaves IsNeedSent true, so the observation stays in the unsent list until a
+            // send succeeds and deletes it.
+            DatabaseManager.SaveObservation(this.SelectedObservation);
+            PortfolioViewModel.Instance.UnsentObservations.Add(this.SelectedObservation);
 
             this.ResetFields();
 
+            SendButtonClick(sender, e);
         }
 
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            // The list is reloaded on every appearance, whatever the picker date, so records saved
-            // elsewhere show up.
-            if (DateTime.Now.Date.Equals(this.datePicker.Date))
+            // The banner is refreshed on every appearance, whatever the picker date; an open form
+            // stays open, e.g. after tagging children.
+            if (!this.editGrid.IsVisible && DateTime.Now.Date.Equals(this.datePicker.Date))
             {
                 ShowObservationsListPanel();
             }
@@ -1103,10 +1191,7 @@ namespace LearningDiary
         public void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             Debug.WriteLine("ObservationListPage TRIGGERED");
-            // The event is raised directly, without a null check. This relies on a handler being
-            // attached, which the bindings set up through BindingContext = this in the
-            // constructor.
-            PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            base.OnPropertyChanged(propertyName);
         }
     }
 }

@@ -1,4 +1,5 @@
 using Acr.UserDialogs;
+using LearningDiary.Resources;
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -73,7 +74,7 @@ namespace LearningDiary
         {
             if (!App.IsConnected())
             {
-                await DisplayAlert(Resources.AppResources.NoConnection, Resources.AppResources.NoInternetError, Resources.AppResources.Ok);
+                await DisplayAlert(AppResources.NoConnection, AppResources.NoInternetError, AppResources.Ok);
                 return false;
             }
             return true;
@@ -111,13 +112,13 @@ namespace LearningDiary
 
                 if (String.IsNullOrEmpty(PinCode.Text))
                 {
-                    UserDialogs.Instance.Alert(Resources.AppResources.FillAllFields, Resources.AppResources.ValidationError, Resources.AppResources.Ok);
+                    UserDialogs.Instance.Alert(AppResources.FillAllFields, AppResources.ValidationError, AppResources.Ok);
                     return;
                 }
 
                 if (PinCode.Text.Length != 4)
                 {
-                    UserDialogs.Instance.Alert(Resources.AppResources.PinFourLimit, Resources.AppResources.ValidationError, Resources.AppResources.Ok);
+                    UserDialogs.Instance.Alert(AppResources.PinFourLimit, AppResources.ValidationError, AppResources.Ok);
                     return;
                 }
 
@@ -125,7 +126,7 @@ namespace LearningDiary
                 // this page.
                 if (settings == null || String.IsNullOrEmpty(settings.PINCode))
                 {
-                    UserDialogs.Instance.Alert(Resources.AppResources.CheckTryAgain, Resources.AppResources.InvalidPin, Resources.AppResources.Ok);
+                    UserDialogs.Instance.Alert(AppResources.CheckTryAgain, AppResources.InvalidPin, AppResources.Ok);
                     return;
                 }
 
@@ -149,7 +150,7 @@ namespace LearningDiary
 
                         if (netHttp.IsTokenExpired())
                         {
-                            UserDialogs.Instance.Alert(Resources.AppResources.SessionExpiry, Resources.AppResources.LoginFailed, Resources.AppResources.Ok);
+                            UserDialogs.Instance.Alert(AppResources.SessionExpiry, AppResources.LoginFailed, AppResources.Ok);
                             return;
                         }
                         
@@ -185,11 +186,11 @@ namespace LearningDiary
                             // load. This picks a connectivity message over a server error.
                             if (App.IsConnected())
                             {
-                                UserDialogs.Instance.Alert(Resources.AppResources.LoginFailedServerError + "(" + result + ")", Resources.AppResources.LoginFailed, Resources.AppResources.Ok);
+                                UserDialogs.Instance.Alert(AppResources.LoginFailedServerError + "(" + result + ")", AppResources.LoginFailed, AppResources.Ok);
                             }
                             else
                             {
-                                UserDialogs.Instance.Alert(Resources.AppResources.LoginFailedNoConnectivity, Resources.AppResources.LoginFailed, Resources.AppResources.Ok);
+                                UserDialogs.Instance.Alert(AppResources.LoginFailedNoConnectivity, AppResources.LoginFailed, AppResources.Ok);
                             }
                         }
                     }
@@ -200,14 +201,14 @@ namespace LearningDiary
                 }
                 else
                 {
-                    UserDialogs.Instance.Alert(Resources.AppResources.CheckTryAgain, Resources.AppResources.InvalidPin, Resources.AppResources.Ok);
+                    UserDialogs.Instance.Alert(AppResources.CheckTryAgain, AppResources.InvalidPin, AppResources.Ok);
                 }
             }
             catch (Exception ex)
             {
                 // The spinner is hidden here too, since an exception can come after it was shown.
                 App.hideActivity();
-                UserDialogs.Instance.Alert(ex.ToString(), Resources.AppResources.LoginFailed, Resources.AppResources.Ok);
+                UserDialogs.Instance.Alert(ex.ToString(), AppResources.LoginFailed, AppResources.Ok);
             }
         }
 

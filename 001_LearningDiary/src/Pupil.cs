@@ -18,7 +18,7 @@ namespace LearningDiary
 	{
 		private bool _isSelected;
 
-		[PrimaryKey, AutoIncrement]
+		[DataMember, PrimaryKey, AutoIncrement]
 		public int PupilID { get; set; }
 
 		[ForeignKey(typeof(Branch))]

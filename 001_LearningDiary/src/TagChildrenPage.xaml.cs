@@ -95,7 +95,7 @@ namespace LearningDiary
         {
             // Taken once, before any branch, so both modes act on the same set of ticked children.
             Pupil[] checkedPupils = ChildrenItems.Where(x => x.IsSelected == true).ToArray();
-            if (PageOption == ChildrenPageOption.SelectTag)
+            if (PageOption != ChildrenPageOption.SelectTag)
             {
                 // Clears and refills the existing collection instead of replacing it, so a caller
                 // holding the same instance sees the picks after the pop.
