@@ -194,8 +194,9 @@ namespace LearningDiary
 
         public static List<Observation> GetAllObservation()
         {
-            // Newest first, on the assumption that higher ObservationIDs are more recent.
-            return database.GetAllWithChildren<Observation>().OrderByDescending(x => x.ObservationID).ToList();
+            // Newest first, on the assumption that higher ObservationIDs are more recent. Read
+            // recursively so each tagged pupil has its branch, which its BranchKey needs.
+            return database.GetAllWithChildren<Observation>(recursive: true).OrderByDescending(x => x.ObservationID).ToList();
         }
 
         public static void DeleteObservation(Observation model)

@@ -88,13 +88,6 @@ namespace LearningDiary
 		{
 		}
 
-		~Media()
-		{
-			var mediaManager = DependencyService.Get<IMediaManager>();
-			var mediaPath = GetFullPath();
-			mediaManager.DeleteFile(mediaPath);
-		}
-
 		public string GetFullPath()
 		{
 			var mediaDir = DependencyService.Get<IMediaManager>().GetMediaDirectory();				
