@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(LearningDiary.CustomButton), typeof(LearningDiary.Droid.AndCustomButton))]
 namespace LearningDiary.Droid
 {
     /// <summary>

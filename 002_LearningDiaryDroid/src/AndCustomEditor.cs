@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(LearningDiary.CustomEditor), typeof(LearningDiary.Droid.AndCustomEditor))]
 namespace LearningDiary.Droid
 {
     public class AndCustomEditor : EditorRenderer

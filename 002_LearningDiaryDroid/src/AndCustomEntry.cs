@@ -2,6 +2,7 @@ using Android.Graphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(LearningDiary.CustomEntry), typeof(LearningDiary.Droid.AndCustomEntry))]
 namespace LearningDiary.Droid
 {
     public class AndCustomEntry : EntryRenderer

@@ -2,6 +2,7 @@ using global::Android.App;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(NavigationPage), typeof(LearningDiary.Droid.AndCustomNavigationPage))]
 namespace LearningDiary.Droid
 {
     public class AndCustomNavigationPage : NavigationRenderer

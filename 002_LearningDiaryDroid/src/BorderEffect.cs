@@ -3,6 +3,8 @@ using Xamarin.Forms.Platform.Android;
 using LearningDiary.Droid;
 using System;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("LearningDiary")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(BorderEffect), "BorderEffect")]
 namespace LearningDiary.Droid
 {
     public class BorderEffect : PlatformEffect

@@ -2,7 +2,6 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using LearningDiary.Droid;
-using Android.Text;
 using Android.Views;
 using Android.Graphics;
 using Android.Util;

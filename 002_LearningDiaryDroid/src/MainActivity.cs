@@ -4,6 +4,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Android.Runtime;
 using XLabs.Ioc;
 using XLabs.Forms;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using Android.Runtime;
-using Android.Text.Format;
 using Android.Views;
 using Android.Widget;
 using System;

@@ -12,8 +12,6 @@ using Android.Util;
 using Android.Support.V4.Content;
 using Android.Preferences;
 using WindowsAzure.Messaging;
-using LearningDiary.Object;
-using LearningDiary.Data_Manager;
 
 namespace LearningDiary.Droid
 {

@@ -113,6 +113,38 @@ namespace LearningDiary.Droid {
 			}
 		}
 		
+		public partial class Drawable {
+			
+			
+			// aapt resource value: 0x7f020000
+			public const int begin_field = 2130837504;
+			
+			// aapt resource value: 0x7f020001
+			public const int entry_select = 2130837505;
+			
+			// aapt resource value: 0x7f020002
+			public const int entry_unselect = 2130837506;
+			
+			// aapt resource value: 0x7f020003
+			public const int entry_valid_select = 2130837507;
+			
+			// aapt resource value: 0x7f020004
+			public const int icon = 2130837508;
+			
+			// aapt resource value: 0x7f020005
+			public const int notification = 2130837509;
+			
+			// aapt resource value: 0x7f020006
+			public const int small = 2130837510;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
 		public partial class Integer {
 			
 			
@@ -177,6 +209,20 @@ namespace LearningDiary.Droid {
 			}
 			
 			private Interpolator() {
+			}
+		}
+		
+		public partial class Layout {
+			
+			
+			// aapt resource value: 0x7f030000
+			public const int Splash = 2130903040;
+			
+			static Layout() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout() {
 			}
 		}
 		

@@ -3,6 +3,7 @@
 // the system side that starts the app's activities and services on the main looper.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -241,6 +242,8 @@ namespace Android.App
         /// </summary>
         public static void Launch(Assembly app)
         {
+            // The app's files folder, there from the install on, as on a device.
+            Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments, System.Environment.SpecialFolderOption.DoNotVerify));
             App = app;
             Resources = new Android.Content.Res.Resources(app);
             Application.Context = new Application();
