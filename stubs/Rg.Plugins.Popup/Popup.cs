@@ -35,6 +35,8 @@ namespace Rg.Plugins.Popup.Services
             stack.Add(page);
             // The page sits above the app's pages, so it looks up the app's resources.
             page.Parent = Application.Current;
+            // Shown on the screen, so the page may show alerts.
+            page.IsPlatformEnabled = true;
             Console.WriteLine("[popup] " + page.GetType().Name);
             page.SendAppearing();
             return Task.CompletedTask;
