@@ -78,6 +78,28 @@ namespace LearningDiary.Tests
         }
 
         [Fact]
+        public void AFailedSendKeepsTheObservation()
+        {
+            using (var app = Flows.StartSignedIn())
+            {
+                string token = NetHttp.Instance.AccessToken;
+                NetHttp.Instance.AccessToken = "not-a-token";
+                try
+                {
+                    var media = Write(app, "Refused", 0);
+                    Assert.True(app.WaitUntil(() => app.UserDialogs.Contains("toast: " + AppResources.ObservationNotSent), 20000));
+                    Assert.Single(PortfolioViewModel.Instance.UnsentObservations);
+                    Assert.Single(app.OnMain(() => DatabaseManager.GetAllObservation()));
+                    Assert.True(File.Exists(app.OnMain(() => media.GetFullPath())));
+                }
+                finally
+                {
+                    NetHttp.Instance.AccessToken = token;
+                }
+            }
+        }
+
+        [Fact]
         public void OfflineObservationsWaitAndAreSentAfterARestart()
         {
             using (var first = Flows.StartSignedIn())

@@ -58,6 +58,26 @@ namespace LearningDiary.Tests
                 Assert.Equal("Parent-Smith", app.OnMain(() => DatabaseManager.GetUserInfo().LastName));
                 var login = app.OnMain(() => NetHttp.Instance.CallGet("/login")).Result;
                 Assert.Contains("Parent-Smith", (string)login["data"]);
+
+                // A new email ends the session: the user signs in again with it.
+                Flows.Click(app, app.OnMain(() => ((MyPreferencesPage)app.CurrentPage).FindByName<Button>("MyDetailsButton")));
+                Assert.True(app.WaitUntil(() => app.CurrentPage is MyDetailsPage));
+                app.OnMain(() =>
+                {
+                    app.Named<Entry>("EmailEntry").Text = "jane@example.com";
+                    app.Named<Entry>("ConfirmEmailEntry").Text = "jane@example.com";
+                });
+                Save(app);
+                try
+                {
+                    Assert.True(app.WaitUntil(() => app.CurrentPage is SignInPage, 20000));
+                    Assert.True(app.OnMain(() => NetHttp.Instance.GetToken("jane@example.com", Flows.Password)).Result);
+                }
+                finally
+                {
+                    var restore = Newtonsoft.Json.JsonConvert.SerializeObject(new UserBaseModel { Title = "Mrs", FirstName = first, LastName = "Parent", EmailAddress = Flows.User });
+                    app.OnMain(() => NetHttp.Instance.CallPost("/profile", restore)).Wait();
+                }
             }
         }
 
