@@ -160,6 +160,7 @@ namespace LearningDiary.Tests
             {
                 var observation = First(app);
                 var photo = observation.Medias.First();
+                Assert.True(app.WaitUntil(() => photo.ImageSource != null));
                 Flows.Tap(app, Tappable(app, observation, photo.ImageSource));
                 Assert.True(app.WaitUntil(() => app.CurrentPage is ImageViewerPage));
                 var viewer = (ImageViewerPage)app.CurrentPage;
