@@ -300,6 +300,12 @@ namespace LearningDiary
                 // a missing array throws on the loop.
                 JObject data = JObject.Parse(res["data"] as string);
 
+                // The cached rows are replaced only once the server has answered, so a failed
+                // load keeps them for offline use.
+                DeleteAllParents();
+                DeleteAllBranches();
+                DeleteAllPupils();
+
                 foreach (var pupil in data["Pupils"])
                 {
                     JObject newPupil = pupil as JObject;
@@ -340,8 +346,8 @@ namespace LearningDiary
                     newParentPupilModel.UserID = newParentPupil.Property("UserGUID")?.Value?.Value<string>();
                     newParentPupilModel.PupilID = newParentPupil.Property("PupilID")?.Value?.Value<int>() ?? default(int);
 
-                    // The new model has Id 0, so every load inserts fresh link rows; reloading
-                    // without DeleteAllPupils first leaves duplicates.
+                    // The new model has Id 0, so every load inserts fresh link rows; the
+                    // DeleteAllPupils above keeps them from doubling.
                     DatabaseManager.SaveParentPupil(newParentPupilModel);
                 }
             }

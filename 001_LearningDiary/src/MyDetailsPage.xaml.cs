@@ -123,7 +123,7 @@ namespace LearningDiary
                     FirstName = FirstnameEntry.Text,
                     LastName = LastnameEntry.Text,
 					EmailAddress = EmailEntry.Text,
-					LanguageCode = (LanguagePicker.ItemsSource[LanguagePicker.SelectedIndex] as LanguageInfo)?.LanguageCode ?? default(LanguageCodes)
+					LanguageCode = LanguagePicker.SelectedIndex == -1 ? default(LanguageCodes) : (LanguagePicker.ItemsSource[LanguagePicker.SelectedIndex] as LanguageInfo)?.LanguageCode ?? default(LanguageCodes)
                 };
 				Acr.UserDialogs.UserDialogs.Instance.ShowLoading(AppResources.UpdateProfile);
 				var json = JsonConvert.SerializeObject(model);
@@ -160,8 +160,8 @@ namespace LearningDiary
                         var viewModel = BindingContext as MyPreferencesViewModel;
 						// Compares the stored language name with the picked item's LanguageName,
 						// while the constructor matched on LanguageCode; both fields must stay
-						// consistent for this check to hold.
-						var languageChanged = settings.DefaultLanguage != (LanguagePicker.ItemsSource[LanguagePicker.SelectedIndex] as LanguageInfo).LanguageName;
+						// consistent for this check to hold. With no language picked it is unchanged.
+						var languageChanged = LanguagePicker.SelectedIndex != -1 && settings.DefaultLanguage != (LanguagePicker.ItemsSource[LanguagePicker.SelectedIndex] as LanguageInfo).LanguageName;
                         if (languageChanged)
 						{
 							viewModel.DefaultLanguage = LanguagePicker.ItemsSource[LanguagePicker.SelectedIndex] as LanguageInfo;

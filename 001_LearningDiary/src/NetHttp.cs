@@ -352,7 +352,7 @@ namespace LearningDiary
                 httpRequest.Headers["Authorization"] = "bearer " + AccessToken;
 
                 // The request stream is opened first. The whole multipart body is then copied into
-                // it before the response is requested.
+                // it, and it is closed to complete the body, before the response is requested.
                 var stream = await httpRequest.GetRequestStreamAsync();
                 var dependencyFetchTarget = DependencyService.Get<IMediaManager>(DependencyFetchTarget.GlobalInstance);
                 using (var content = new MultipartFormDataContent(Boundary))
@@ -388,6 +388,7 @@ namespace LearningDiary
                         }
                     }
                     await content.CopyToAsync(stream);
+                    stream.Close();
                 }
                 // Any non-success status throws from GetResponseAsync, and the catch below records
                 // it as "error".
@@ -625,11 +626,11 @@ namespace LearningDiary
                                 resourceContentMediaThumb.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data");
                                 resourceContentMediaThumb.Headers.ContentDisposition.Name = Path.GetFileNameWithoutExtension(mediaThumbnailFile);
                                 resourceContentMediaThumb.Headers.ContentDisposition.FileName = Path.GetFileName(mediaThumbnailFile);
-                                // The thumbnail part's content type follows the media kind. If
-                                // none of the three flags is set, it carries no content type.
+                                // The thumbnail is a JPEG whatever the media kind. If none of the
+                                // three flags is set, it carries no content type.
                                 if(media.IsAudio)
                                 {
-                                    resourceContentMediaThumb.Headers.ContentType = new MediaTypeHeaderValue("audio/mp3");
+                                    resourceContentMediaThumb.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
                                 }
                                 else if(media.IsPhoto)
                                 {
@@ -637,7 +638,7 @@ namespace LearningDiary
                                 }
                                 else if(media.IsVideo)
                                 {
-                                    resourceContentMediaThumb.Headers.ContentType = new MediaTypeHeaderValue("video/mp4");
+                                    resourceContentMediaThumb.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
                                 }
 
 
@@ -646,11 +647,12 @@ namespace LearningDiary
                         }
 
                         // Unlike CallPost, a non-success status does not throw here.
-                        var somethign = await httpClient.PostAsync(uri, content);
-
-                        // "data" holds the HttpStatusCode, not the response body, so callers must
-                        // check the status themselves.
-                        result["data"] = somethign.StatusCode;
+                        using (var somethign = await httpClient.PostAsync(uri, content))
+                        {
+                            // "data" holds the HttpStatusCode, not the response body, so callers
+                            // must check the status themselves.
+                            result["data"] = somethign.StatusCode;
+                        }
                     }
                 }
             }

@@ -833,18 +833,18 @@ namespace LearningDiary
                     Translate("MediaOptionPhotograph"),
                     Translate("MediaOptionGallery"));
 
-                // The switch compares against the literal words "Photograph" and "Gallery".
-                // DisplayActionSheet returns the translated button text, so a branch only runs
-                // when the translation equals that literal. Cancel, or any other text, falls
+                // DisplayActionSheet returns the translated button text, so each case compares
+                // against the same translation the button showed. Cancel, or any other text, falls
                 // through to default.
                 switch (action)
                 {
 
-                    case "Photograph":
+                    case var photograph when photograph == Translate("MediaOptionPhotograph"):
                         // we need both of these before requesting a media file as we need permissions before then
                         if (!CrossMedia.Current.IsTakePhotoSupported)
                         {
                             await DisplayAlert(Translate("NoCameraTitle"), Translate("NoCamera"), "OK");
+                            break;
                         }
                         else if (CrossMedia.Current.IsTakePhotoSupported)
                         {
@@ -893,11 +893,12 @@ namespace LearningDiary
                         // so the loading dialog never stays open.
                         UserDialogs.Instance.HideLoading();
                         break;
-                    case "Gallery":
+                    case var gallery when gallery == Translate("MediaOptionGallery"):
                         // we need both of these before requesting a media file as we need permissions before then
                         if (!CrossMedia.Current.IsPickPhotoSupported)
                         {
                             await DisplayAlert(Translate("NoGalleryTitle"), Translate("NoGallery"), "OK");
+                            break;
                         }
                         else if (CrossMedia.Current.IsPickPhotoSupported)
                         {
@@ -1009,7 +1010,7 @@ namespace LearningDiary
                     // Disposing the loading dialog at the end of the using block closes it even
                     // when an exception leaves the block. The explicit Hide calls close it
                     // earlier, before toasts and alerts are shown.
-                    using (Acr.UserDialogs.UserDialogs.Instance.Loading(Translate("SendingObservation")))
+                    using (var loading = Acr.UserDialogs.UserDialogs.Instance.Loading(Translate("SendingObservation")))
                     {
                         var jsonObs = JsonConvert.SerializeObject(sendObs);
                         try
@@ -1059,7 +1060,7 @@ namespace LearningDiary
                                 DatabaseManager.DeleteObservation(this.SelectedObservation);
                                 PortfolioViewModel.Instance.UnsentObservations.Remove(this.SelectedObservation);
                                 this.ResetFields();
-                                UserDialogs.Instance.Loading().Hide();
+                                loading.Hide();
                                 this.ShowObservationsListPanel();
                                 ToastConfig.Instance.SetMessageTextColor(System.Drawing.Color.Green);
                                 UserDialogs.Instance.Toast(
@@ -1068,7 +1069,7 @@ namespace LearningDiary
                             }
                             else
                             {
-                                UserDialogs.Instance.Loading().Hide();
+                                loading.Hide();
                                 ToastConfig.Instance.SetMessageTextColor(System.Drawing.Color.Red);
                                 UserDialogs.Instance.Toast(
                                     Translate("ObservationNotSent"));
@@ -1076,14 +1077,14 @@ namespace LearningDiary
                         }
                         catch (HttpIOException ex)
                         {
-                            UserDialogs.Instance.Loading().Hide();
+                            loading.Hide();
                             await DisplayAlert(Translate("ObservationNotSent"),
                                 ex.Message,
                                 Translate("OK"));
                         }
                         catch (Exception ex)
                         {
-                            UserDialogs.Instance.Loading().Hide();
+                            loading.Hide();
                             await DisplayAlert(Translate("ObservationNotSent"),
                                 ex.Message,
                                 Translate("OK"));

@@ -48,10 +48,6 @@ namespace LearningDiary
                 signInPanel.IsVisible = false;
                 forgotPinButton.IsVisible = false;
             }
-
-            // This subscription is never removed, so the handler keeps this page reachable after
-            // it is popped.
-            CrossConnectivity.Current.ConnectivityChanged += Current_ConnectivityChanged;
 		}
 
         /// <summary>
@@ -68,6 +64,14 @@ namespace LearningDiary
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // Subscribed only while shown, so a popped or replaced page is not kept alive.
+            CrossConnectivity.Current.ConnectivityChanged += Current_ConnectivityChanged;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CrossConnectivity.Current.ConnectivityChanged -= Current_ConnectivityChanged;
         }
 
         private async Task<bool> CheckInternet()
@@ -134,13 +138,9 @@ namespace LearningDiary
                 {
                     if (App.IsConnected())
                     {
-                        // Cached parents, branches, pupils and in-memory portfolio state are
-                        // cleared before the server reload. The reload then replaces them instead
-                        // of merging with another account's data. If the token check below fails,
-                        // the cache is already empty.
-                        DatabaseManager.DeleteAllParents();
-                        DatabaseManager.DeleteAllBranches();
-                        DatabaseManager.DeleteAllPupils();
+                        // The in-memory portfolio state is cleared before the server reload. The
+                        // cached parents, branches and pupils are replaced by the reload once the
+                        // server has answered, so a failed token check or reload keeps them.
                         PortfolioViewModel.Instance.ObservationList.Clear();
                         PortfolioViewModel.Instance.UnsentObservations.Clear();
                         PortfolioViewModel.Instance.SelectedChildren.Clear();

@@ -84,8 +84,8 @@ namespace LearningDiary
                 if (pupils.Length == 1)
                 {
                     dd["BranchKey"] = pupils[0].BranchKey;
+                    SelectedChildren.Add(pupils[0]);
                 }
-                SelectedChildren.Add(pupils[0]);
                 dd["ObsID"] = "";
                 string JSONString = JsonConvert.SerializeObject(dd, Formatting.Indented);
 
@@ -145,7 +145,7 @@ namespace LearningDiary
                     }
                     else
                     {
-                        GetThumbnail(task, pupils[0].BranchKey);
+                        GetThumbnail(task, pupils.FirstOrDefault()?.BranchKey);
                     }
                     photos.Add(task);
                 }
@@ -313,7 +313,8 @@ namespace LearningDiary
             }
             else
             {
-                // Not Connected so try to read stored portfolio
+                // Not Connected so try to read stored portfolio, in place of whatever the list held
+                ObservationList.Clear();
                 try
                 {
                     var media = DependencyService.Get<IMediaManager>();

@@ -72,10 +72,10 @@ namespace Plugin.Media
 
         static MediaFile Capture(string what, string source, string extension, StoreCameraMediaOptions options)
         {
-            // With no camera nothing is taken, as when the user cancels.
+            // With no camera the device refuses, as the plugin does on a device without one.
             if (!HasCamera)
             {
-                return null;
+                throw new NotSupportedException("No camera available");
             }
             return Copy(what, source, extension, options.Directory, options.Name, options.SaveToAlbum);
         }

@@ -34,10 +34,25 @@ namespace LearningDiary.Tests
             Assert.True(app.WaitUntil(() => app.Dialogs.Any(d => d.Kind == "actionsheet")));
             Assert.Empty(PortfolioViewModel.Instance.SelectedMedias);
 
+            // Without a camera the alert ends the choice; the camera is not asked.
+            int crashes = Android.OS.Looper.Crashes.Count;
+            MediaImplementation.HasCamera = false;
+            try
+            {
+                app.Answer(AppResources.MediaOptionPhotograph);
+                Flows.Tap(app, buttons[0]);
+                Assert.True(app.WaitUntil(() => app.Dialogs.Any(d => d.Title == AppResources.NoCameraTitle)));
+            }
+            finally
+            {
+                MediaImplementation.HasCamera = true;
+            }
+
             MediaImplementation.PictureFile = TestPictures.Jpeg(app.Home, "home.jpg");
             app.Answer(AppResources.MediaOptionPhotograph);
             Flows.Tap(app, buttons[0]);
             Assert.True(app.WaitUntil(() => PortfolioViewModel.Instance.SelectedMedias.Count == 1));
+            Assert.Equal(crashes, Android.OS.Looper.Crashes.Count);
             MediaImplementation.PictureFile = null;
             var media = PortfolioViewModel.Instance.SelectedMedias[0];
             Assert.True(File.Exists(app.OnMain(() => media.GetFullPath())));

@@ -69,6 +69,9 @@ namespace LearningDiary.Tests
                 }))).Wait();
                 Refresh(app);
                 Assert.Equal(count + 1, app.OnMain(() => PortfolioViewModel.Instance.ObservationList.Single(o => o.ObsID == observation.ObsID).Comments.Count));
+
+                // A pupil with no local row gets the server's answer, not an exception.
+                Assert.False(string.IsNullOrEmpty(app.OnMain(() => PortfolioViewModel.Instance.ReadObservationsForPupil(999)).Result));
             }
         }
 

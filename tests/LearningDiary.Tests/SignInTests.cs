@@ -92,9 +92,7 @@ namespace LearningDiary.Tests
                 var titles = first.OnMain(() => PortfolioViewModel.Instance.ObservationList.Select(o => o.ObsTitle).ToList());
                 using (var app = first.Restart(connected: false))
                 {
-                    // A new process starts with an empty portfolio.
-                    app.OnMain(() => PortfolioViewModel.Instance.ObservationList.Clear());
-
+                    // The list still holds the first run's portfolio: the offline load replaces it.
                     Unlock(app, Flows.Pin);
                     Flows.WaitForPortfolio(app);
                     Assert.Equal(titles, app.OnMain(() => PortfolioViewModel.Instance.ObservationList.Select(o => o.ObsTitle).ToList()));
@@ -118,6 +116,8 @@ namespace LearningDiary.Tests
                 Unlock(app, Flows.Pin);
                 Assert.True(app.WaitUntil(() => app.UserDialogs.Contains("alert: " + AppResources.LoginFailed + ": " + AppResources.SessionExpiry)));
                 Assert.IsType<PinCodeEntryPage>(app.CurrentPage);
+                // The cached pupils stay for an offline unlock.
+                Assert.Equal(2, app.OnMain(() => DatabaseManager.GetAllPupils().Count));
             }
         }
 
