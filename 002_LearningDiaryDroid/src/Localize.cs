@@ -41,8 +41,9 @@ namespace LearningDiary.Droid
 
         private void _setLocal(Java.Util.Locale local)
         {
-            // Java locales use underscores, as in en_US, while .NET cultures expect en-US.
-            var s = local.ToString().Replace("_", "-");
+            // Java locales print with underscores and a trailing script, as in zh_CN_#Hans; the
+            // language tag is the form .NET cultures expect, zh-Hans-CN, with current codes.
+            var s = local.ToLanguageTag();
             _setLocal(s);
         }
 

@@ -96,7 +96,7 @@ namespace LearningDiary.Droid
             string orientation = exif.GetAttribute(ExifInterface.TagOrientation);
             Matrix matrix = new Matrix();
             // Only the rotation tags 3, 6 and 8 are applied; mirrored values are left as is. A
-            // missing tag gives null, which reaches the default branch.
+            // missing tag gives null, and the picture is left upright.
             switch (orientation)
             {
                 case "3":
@@ -117,6 +117,7 @@ namespace LearningDiary.Droid
                     matrix.Dispose();
                     matrix = null;
                     break;
+                case null:
                 case "0":
                     break;
                 case "1":
@@ -130,8 +131,6 @@ namespace LearningDiary.Droid
                 case "7":
                     break;
                 default:
-                    // Images with no orientation tag are rotated 90 degrees through this default
-                    // branch.
                     matrix.PreRotate(90);
                     bitmap = Bitmap.CreateBitmap(bitmap, 0, 0, bitmap.Width, bitmap.Height, matrix, false);
                     matrix.Dispose();
@@ -331,16 +330,16 @@ namespace LearningDiary.Droid
 
         public void SaveToAlbum(string src)
         {
-            // Any failure is swallowed, and the streams opened before it stay open.
+            // Any failure is passed on to the caller; the streams opened before it are closed.
             string full_path; 
             string dst=GetSystemVideoDirectory();
             try
             {
                 string file_name = Path.GetFileName(src); 
                 full_path = Path.Combine(dst, file_name);
-                FileStream outStream = File.Create(full_path);
+                using FileStream outStream = File.Create(full_path);
                 // src must be a URI string the content resolver can open, not a plain path.
-                Stream inStream = global::Android.App.Application.Context.ContentResolver.OpenInputStream(global::Android.Net.Uri.Parse(src)); 
+                using Stream inStream = global::Android.App.Application.Context.ContentResolver.OpenInputStream(global::Android.Net.Uri.Parse(src)); 
                 inStream.CopyTo(outStream);
                 outStream.Flush();
                 outStream.Close();
@@ -351,7 +350,7 @@ namespace LearningDiary.Droid
             }
             catch(Exception)
             {
-
+                throw;
             }
         }
 

@@ -33,9 +33,10 @@ namespace LearningDiary.Droid
             // ClearTop brings an existing MainActivity to the front instead of stacking a new one.
             var intent = new Intent(this, typeof(MainActivity));
             intent.AddFlags(ActivityFlags.ClearTop);
-            // Request code 0 with OneShot means the pending intent can be used only once.
+            // Every notification shares the pending intent of request code 0, so it stays usable
+            // after another notification has been tapped.
             var pendingIntent = PendingIntent.GetActivity(this, 0 /* Request code */, intent,
-                PendingIntentFlags.OneShot);
+                PendingIntentFlags.UpdateCurrent);
             
             var notificationBuilder = new NotificationCompat.Builder(this)
                                         .SetLargeIcon(BitmapFactory.DecodeResource(this.Resources, Resource.Drawable.notification))

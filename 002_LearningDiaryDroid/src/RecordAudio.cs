@@ -31,7 +31,9 @@ namespace LearningDiary.Droid
                 // Second-resolution timestamps mean two starts within one second overwrite the
                 // same file.
                 string fullPath = Path.Combine(dir_audio, "audio" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".mp3");
-                // The duration argument is ignored; recording runs until StopRecorder.
+                // The duration argument is ignored; recording runs until StopRecorder. A recorder
+                // left by an earlier start is released first.
+                recorder?.Release();
                 recorder = new MediaRecorder();
                 recorder.SetAudioSource(AudioSource.Mic);
                 recorder.SetOutputFormat(OutputFormat.ThreeGpp);
@@ -42,9 +44,12 @@ namespace LearningDiary.Droid
             }
             catch (Exception e)
             {
-                // Failures are only logged, and the recorder field may be left holding an
-                // unprepared instance.
+                // A failed start releases its recorder, so a later stop has nothing to stop, and
+                // is passed on to the caller.
                 Console.Out.WriteLine(e.StackTrace);
+                recorder?.Release();
+                recorder = null;
+                throw;
             }
         }
 
@@ -52,8 +57,8 @@ namespace LearningDiary.Droid
         {
             if (recorder != null)
             {
-                // Stop throws if recording never actually started, for example after a failed
-                // Prepare.
+                // Stop throws if recording never actually started; a failed start has already
+                // released and cleared the recorder.
                 recorder.Stop();
                 recorder.Reset();
                 recorder.Release();
@@ -63,7 +68,7 @@ namespace LearningDiary.Droid
 
         /// <summary>
         /// Recording begins synchronously; the returned task is already complete and does not wait
-        /// for the recording to end.
+        /// for the recording to end. A failed start throws.
         /// </summary>
         public Task StartAsync(int duration)
         {

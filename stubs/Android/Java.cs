@@ -1,29 +1,45 @@
 // Stand-in for the Java classes of the Android SDK (Mono.Android) that the app uses: the default
 // locale (the process culture), files, and URIs.
 using System.Globalization;
+using System.Linq;
 
 namespace Java.Util
 {
     public class Locale
     {
-        readonly string name;
+        readonly string tag;
 
-        Locale(string name)
+        Locale(string tag)
         {
-            this.name = name;
+            this.tag = tag;
         }
 
         /// <summary>
-        /// The device's language is the process culture, written the Java way: "en_GB".
+        /// The device's language is the process culture.
         /// </summary>
         public static Locale Default
         {
-            get { return new Locale(CultureInfo.CurrentCulture.Name.Replace('-', '_')); }
+            get { return new Locale(CultureInfo.CurrentCulture.Name); }
         }
 
+        public string ToLanguageTag()
+        {
+            return tag;
+        }
+
+        /// <summary>
+        /// Written the Java way: "en_GB", with a script last after "_#", as "zh_CN_#Hans".
+        /// </summary>
         public override string ToString()
         {
-            return name;
+            var parts = tag.Split('-').ToList();
+            if (parts.Count < 2 || parts[1].Length != 4)
+            {
+                return tag.Replace('-', '_');
+            }
+            string script = parts[1];
+            parts.RemoveAt(1);
+            return string.Join("_", parts) + (parts.Count == 1 ? "_" : "") + "_#" + script;
         }
     }
 }

@@ -57,6 +57,8 @@ namespace LearningDiary.Tests
             var media = PortfolioViewModel.Instance.SelectedMedias[0];
             Assert.True(File.Exists(app.OnMain(() => media.GetFullPath())));
             Assert.True(File.Exists(app.OnMain(() => media.GetThumbsPath())));
+            // The picture has no orientation tag, so it is stored as it was taken: landscape.
+            Assert.Equal(64, SkiaSharp.SKBitmap.DecodeBounds(app.OnMain(() => media.GetFullPath())).Width);
 
             Flows.Tap(app, buttons[1]);
             Assert.True(app.WaitUntil(() => app.CurrentPage is TagChildrenPage));

@@ -1,7 +1,10 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using LearningDiary;
+using LearningDiary.Droid;
 using Xunit;
 
 namespace LearningDiary.Tests
@@ -25,6 +28,41 @@ namespace LearningDiary.Tests
             finally
             {
                 Thread.CurrentThread.CurrentCulture = previous;
+            }
+        }
+
+        [Fact]
+        public void ADeviceLocaleWithAScriptGivesItsCulture()
+        {
+            var previous = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-Hans-CN");
+            try
+            {
+                Assert.Equal("zh-Hans-CN", new Localize().GetCurrentCultureInfo().Name);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = previous;
+            }
+        }
+
+        [Fact]
+        public async Task ARecordingThatCannotStartIsReported()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "learningdiary-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            // A file stands where the recordings folder goes.
+            File.WriteAllText(Path.Combine(home, "ILDDirectory"), "");
+            var previous = Environment.GetEnvironmentVariable("HOME");
+            Environment.SetEnvironmentVariable("HOME", home);
+            try
+            {
+                await Assert.ThrowsAnyAsync<IOException>(() => new RecordAudio().StartAsync(0));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", previous);
+                Directory.Delete(home, true);
             }
         }
     }
