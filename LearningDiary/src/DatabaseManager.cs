@@ -78,7 +78,7 @@ namespace LearningDiary
         public static Settings GetSettings()
         {
             // Only the first row is used, so settings act as a single record.
-            return database.Table<Settings>().Select(p => p).ToList().ToList().FirstOrDefault();
+            return database.Table<Settings>().ToList().FirstOrDefault();
         }
         #endregion
 
@@ -93,7 +93,7 @@ namespace LearningDiary
 
         public static UserModel GetUserInfo()
         {
-            return database.Table<UserModel>().Select(p => p).ToList().ToList().FirstOrDefault();
+            return database.Table<UserModel>().ToList().FirstOrDefault();
         }
         #endregion
 
@@ -115,7 +115,7 @@ namespace LearningDiary
 
         public static Parent GetParent()
         {
-            return database.Table<Parent>().Select(p => p).ToList().ToList().FirstOrDefault();
+            return database.Table<Parent>().ToList().FirstOrDefault();
         }
 
         #endregion
@@ -135,12 +135,12 @@ namespace LearningDiary
         {
             // Loads every pupil with children and then filters in memory, so the cost grows with
             // the whole table.
-            return database.GetAllWithChildren<Pupil>().Where(p => p.PupilID == PupilID).ToList().ToList().FirstOrDefault();
+            return database.GetAllWithChildren<Pupil>().Where(p => p.PupilID == PupilID).ToList().FirstOrDefault();
         }
 
         public static List<Pupil> GetAllPupils()
         {
-            return (database.GetAllWithChildren<Pupil>().Select(p => p).ToList().ToList());
+            return database.GetAllWithChildren<Pupil>().ToList();
         }
 
         #endregion
@@ -155,12 +155,12 @@ namespace LearningDiary
 
         public static Branch GetBranchByBranchID(int BranchID)
         {
-            return database.Table<Branch>().Where(p => p.BranchID == BranchID).ToList().ToList().FirstOrDefault();
+            return database.Table<Branch>().Where(p => p.BranchID == BranchID).ToList().FirstOrDefault();
         }
 
         public static List<Branch> GetAllBranches()
         {
-            return (database.Table<Branch>().Select(p => p).ToList().ToList());
+            return database.Table<Branch>().ToList();
         }
         #endregion
 
@@ -175,7 +175,7 @@ namespace LearningDiary
 
         public static List<ParentPupil> GetAllParentPupils()
         {
-            return (database.Table<ParentPupil>().Select(p => p).ToList().ToList());
+            return database.Table<ParentPupil>().ToList();
         }
         #endregion
 
@@ -217,7 +217,7 @@ namespace LearningDiary
         /// <summary>
         /// Paths are read before the row is deleted, since they are derived from the media record.
         /// </summary>
-        public static void DeleteMeida(Media media)
+        public static void DeleteMedia(Media media)
         {
             string filePath = media.GetFullPath();
             string thumbPath = media.GetThumbsPath();

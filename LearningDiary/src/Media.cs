@@ -81,7 +81,7 @@ namespace LearningDiary
 		} = new RelayGesture<Media>((g, media) => {
 			// this method is executed when the RelayGesture fires, i.e. when the selected command execute
 			PortfolioViewModel.Instance.SelectedMedias.Remove(media);
-			DatabaseManager.DeleteMeida(media);
+			DatabaseManager.DeleteMedia(media);
 		});
 
 		public Media()

@@ -59,7 +59,7 @@ namespace LearningDiary
 		public void DeleteMedia(Media media)
 		{
 			MediaList.Remove(media);
-			DatabaseManager.DeleteMeida(media);
+			DatabaseManager.DeleteMedia(media);
 		}
 		public event PropertyChangedEventHandler PropertyChanged;
 

@@ -1038,17 +1038,17 @@ namespace LearningDiary
                                 // remove all the existing media as done with a guid map  (match for thumbnails)
                                 foreach (Media m in this.SelectedObservation.Medias)
                                 {
-                                    Media responseMedium;
+                                    Media responseMedia;
                                     // update the current media if there there is a matching file in the response
-                                    if (observationMediaGuidMap.TryGetValue(m.FileName, out responseMedium))
+                                    if (observationMediaGuidMap.TryGetValue(m.FileName, out responseMedia))
                                     {
-                                        m.MediaFileName = responseMedium.MediaFileName;
+                                        m.MediaFileName = responseMedia.MediaFileName;
                                     }
                                     else
                                     {
                                         // The server keeps its own copy, so the local file,
                                         // thumbnail and row go.
-                                        DatabaseManager.DeleteMeida(m);
+                                        DatabaseManager.DeleteMedia(m);
                                     }
                                 }
 
