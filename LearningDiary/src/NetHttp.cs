@@ -138,7 +138,7 @@ namespace LearningDiary
         }
 
         /// <summary>
-        /// Refreshs the token if expired.
+        /// Refreshes the token if expired.
         /// </summary>
         /// <returns>The token if expired.</returns>
         public Task<bool> RefreshTokenIfExpired()
@@ -195,7 +195,7 @@ namespace LearningDiary
         }
 
         /// <summary>
-        /// Refreshs the token.
+        /// Refreshes the token.
         /// </summary>
         /// <returns>The token.</returns>
         /// <param name="refreshToken">Refresh token.</param>
@@ -315,7 +315,7 @@ namespace LearningDiary
         /// <param name="parameters">Parameters (row of data).</param>
         public async Task<Dictionary<string, object>> CallPost(string request, string parameters)
         {
-            return await CallReqeust(request, "POST", parameters);
+            return await CallRequest(request, "POST", parameters);
         }
 
         /// <summary>
@@ -326,7 +326,7 @@ namespace LearningDiary
         /// <param name="parameters">Parameters (row of data).</param>
         public async Task<Dictionary<string, object>> CallGet(string request, string parameters)
         {
-            return await CallReqeust(request, "GET", parameters);
+            return await CallRequest(request, "GET", parameters);
         }
 
         /// <summary>
@@ -341,21 +341,21 @@ namespace LearningDiary
             Uri uri = new Uri(new Uri(BaseUri), request);
             // The multipart boundary comes from the current ticks in hex, so each upload gets a
             // different separator.
-            string Boundary = "--------" + DateTime.Now.Ticks.ToString("x");
+            string boundary = "--------" + DateTime.Now.Ticks.ToString("x");
             Dictionary<string, object> result = new Dictionary<string, object>();
 
             try
             {
                 HttpWebRequest httpRequest = System.Net.WebRequest.Create(uri) as HttpWebRequest;
                 httpRequest.Method = "POST";
-                httpRequest.ContentType = "multipart/form-data; boundary=" + Boundary;
+                httpRequest.ContentType = "multipart/form-data; boundary=" + boundary;
                 httpRequest.Headers["Authorization"] = "bearer " + AccessToken;
 
                 // The request stream is opened first. The whole multipart body is then copied into
                 // it, and it is closed to complete the body, before the response is requested.
                 var stream = await httpRequest.GetRequestStreamAsync();
-                var dependencyFetchTarget = DependencyService.Get<IMediaManager>(DependencyFetchTarget.GlobalInstance);
-                using (var content = new MultipartFormDataContent(Boundary))
+                var mediaManager = DependencyService.Get<IMediaManager>(DependencyFetchTarget.GlobalInstance);
+                using (var content = new MultipartFormDataContent(boundary))
                 {
                     var jsonContent = new StringContent(jsonValue, Encoding.UTF8, "application/json");
 
@@ -376,7 +376,7 @@ namespace LearningDiary
                             var thumbnailsFullPath = media.GetThumbsPath();
                             // The thumbnail bytes come from the platform media service, read from
                             // the media's thumbs path.
-                            var resourceContentMediaThumb = new StreamContent(new MemoryStream(dependencyFetchTarget.GetThumbnail(thumbnailsFullPath)));
+                            var resourceContentMediaThumb = new StreamContent(new MemoryStream(mediaManager.GetThumbnail(thumbnailsFullPath)));
                             
                             resourceContentMediaThumb.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data");
                             // The part name is the thumbnail file name without its extension. The
@@ -397,9 +397,7 @@ namespace LearningDiary
                     using (Stream dataStream = response.GetResponseStream())
                     using (var reader = new StreamReader(dataStream))
                     {
-                        string resulte = reader.ReadToEnd();
-
-                        result["data"] = resulte;
+                        result["data"] = reader.ReadToEnd();
                     }
                 }
 
@@ -464,11 +462,11 @@ namespace LearningDiary
         /// <summary>
         /// Perform call with various types
         /// </summary>
-        /// <returns>The reqeust.</returns>
+        /// <returns>The request.</returns>
         /// <param name="request">Request url.</param>
         /// <param name="method">GET/POST/DELETE methods.</param>
         /// <param name="parameters">Parameters (one row).</param>
-        private async Task<Dictionary<string, object>> CallReqeust(string request, string method, string parameters)
+        private async Task<Dictionary<string, object>> CallRequest(string request, string method, string parameters)
         {
             Uri uri = new Uri(new Uri(BaseUri), request);
             string result = "";
@@ -590,7 +588,7 @@ namespace LearningDiary
         public async Task<Dictionary<string, object>> CallPostNew(string request, string jsonValue, Media[] medias)
         {
             Uri uri = new Uri(new Uri(BaseUri), request);
-            string Boundary = "--------" + DateTime.Now.Ticks.ToString("x");
+            string boundary = "--------" + DateTime.Now.Ticks.ToString("x");
             Dictionary<string, object> result = new Dictionary<string, object>();
 
             try
@@ -605,9 +603,9 @@ namespace LearningDiary
                     // limit elsewhere.
                     httpClient.Timeout = new TimeSpan(1, 0, 0);
 
-                    var dependencyFetchTarget = DependencyService.Get<IMediaManager>(DependencyFetchTarget.GlobalInstance);
+                    var mediaManager = DependencyService.Get<IMediaManager>(DependencyFetchTarget.GlobalInstance);
 
-                    using (var content = new MultipartFormDataContent(Boundary))
+                    using (var content = new MultipartFormDataContent(boundary))
                     {
                         var jsonContent = new StringContent(jsonValue, Encoding.UTF8, "application/json");
                         content.Add(jsonContent, "jsonContent", "jsonContent.json");
@@ -621,7 +619,7 @@ namespace LearningDiary
                                 string mediafilePath = media.GetFullPath();
                                 string mediaThumbnailFile = media.ThumbnailFile;
                                 var thumbnailsFullPath = media.GetThumbsPath();
-                                var resourceContentMediaThumb = new StreamContent(new MemoryStream(dependencyFetchTarget.GetThumbnail(thumbnailsFullPath)));
+                                var resourceContentMediaThumb = new StreamContent(new MemoryStream(mediaManager.GetThumbnail(thumbnailsFullPath)));
 
                                 resourceContentMediaThumb.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data");
                                 resourceContentMediaThumb.Headers.ContentDisposition.Name = Path.GetFileNameWithoutExtension(mediaThumbnailFile);
@@ -647,11 +645,11 @@ namespace LearningDiary
                         }
 
                         // Unlike CallPost, a non-success status does not throw here.
-                        using (var somethign = await httpClient.PostAsync(uri, content))
+                        using (var response = await httpClient.PostAsync(uri, content))
                         {
                             // "data" holds the HttpStatusCode, not the response body, so callers
                             // must check the status themselves.
-                            result["data"] = somethign.StatusCode;
+                            result["data"] = response.StatusCode;
                         }
                     }
                 }

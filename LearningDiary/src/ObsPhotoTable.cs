@@ -32,7 +32,7 @@ namespace LearningDiary
 		[Newtonsoft.Json.JsonIgnore]
 		public bool IsVideo{
 			get {
-				return PhotoTypeID == 3;
+				return PhotoTypeID == (int)MediaType.VIDEO;
 			}
 		}
 

@@ -92,7 +92,7 @@ namespace LearningDiary
 		}
 
 		[Newtonsoft.Json.JsonIgnore]
-		public string CommentsCountDescprtion{
+		public string CommentsCountDescription{
 			get{
 				//I don't think this never hits, but just in case
 				if (Comments == null) {

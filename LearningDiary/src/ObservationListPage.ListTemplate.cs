@@ -27,7 +27,7 @@ namespace LearningDiary
         {
             // The factory runs once for every cell the list creates, so each observation gets its
             // own tree of views and its own tap recognizers wired to this page's handlers.
-            DataTemplate template2 = new DataTemplate(() =>
+            DataTemplate template = new DataTemplate(() =>
             {
                 // Looked up on each cell creation, so the size can differ per page without
                 // touching the template.
@@ -168,7 +168,7 @@ namespace LearningDiary
 
                 #endregion
 
-                #region freedback
+                #region feedback
 
                 var divider = new BoxView() { Color = Color.Gray, HorizontalOptions = LayoutOptions.Fill, HeightRequest = 1 };
                 Grid.SetRow(divider, 1);
@@ -210,7 +210,7 @@ namespace LearningDiary
                 tapGestureComment.Tapped += commentsClicked;
                 comments.GestureRecognizers.Add(tapGestureComment);
 
-                var comment_pic = new CachedImage
+                var commentIcon = new CachedImage
                 {
                     Aspect = Aspect.AspectFit,
                     WidthRequest = 30,
@@ -218,16 +218,16 @@ namespace LearningDiary
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.Center,
                 };
-                comment_pic.SetBinding(CachedImage.SourceProperty, new TemplateBinding("BindingContext.CommentIcon"));
-                comments.Children.Add(comment_pic);
+                commentIcon.SetBinding(CachedImage.SourceProperty, new TemplateBinding("BindingContext.CommentIcon"));
+                comments.Children.Add(commentIcon);
 
-                var comment_Count = new Label() { VerticalOptions = LayoutOptions.Center, TextColor = Color.Blue };
-                comment_Count.SetBinding(Label.TextProperty, new TemplateBinding("BindingContext.CommentsCountDescprtion"));
+                var commentCount = new Label() { VerticalOptions = LayoutOptions.Center, TextColor = Color.Blue };
+                commentCount.SetBinding(Label.TextProperty, new TemplateBinding("BindingContext.CommentsCountDescription"));
                 // The font is built from the invariant string "17" rather than the FontSize15
                 // resource, so this count does not follow the resource size.
-                comment_Count.SetValue(Label.FontProperty, new FontTypeConverter().ConvertFromInvariantString("17"));
+                commentCount.SetValue(Label.FontProperty, new FontTypeConverter().ConvertFromInvariantString("17"));
 
-                comments.Children.Add(comment_Count);
+                comments.Children.Add(commentCount);
 
                 stackFeedback.Children.Add(comments);
 
@@ -264,9 +264,9 @@ namespace LearningDiary
                 };
                 assessments.SetBinding(CachedImage.SourceProperty, new TemplateBinding("BindingContext.AssessmentsIcon"));
                 Grid.SetColumn(assessments, 3);
-                var tapGestureassessments = new TapGestureRecognizer();
-                tapGestureassessments.Tapped += assessmentsClicked;
-                assessments.GestureRecognizers.Add(tapGestureassessments);
+                var tapGestureAssessments = new TapGestureRecognizer();
+                tapGestureAssessments.Tapped += assessmentsClicked;
+                assessments.GestureRecognizers.Add(tapGestureAssessments);
 
                 stackFeedback.Children.Add(assessments);
                 #endregion
@@ -282,7 +282,7 @@ namespace LearningDiary
 
                 return frame;
             });
-            return template2;
+            return template;
         }
         #endregion
     }

@@ -199,7 +199,7 @@ namespace LearningDiary
             };
             // This path must match the item property name exactly as spelt, or the count label
             // stays empty.
-            commentsCountLabel.SetBinding(Label.TextProperty, "CommentsCountDescprtion");
+            commentsCountLabel.SetBinding(Label.TextProperty, "CommentsCountDescription");
 
             var commentsStack = new StackLayout
             {

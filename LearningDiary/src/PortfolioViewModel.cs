@@ -76,28 +76,26 @@ namespace LearningDiary
 
             if (App.IsConnected())
             {
-                Dictionary<String, Object> dd = new Dictionary<String, Object>();
-                dd["PupilID"] = pupilID;
+                Dictionary<String, Object> parameters = new Dictionary<String, Object>();
+                parameters["PupilID"] = pupilID;
                 // BranchKey comes from the local pupil table and is sent only when exactly one
                 // local pupil has this ID.
                 Pupil[] pupils = DatabaseManager.GetAllPupils().Where(x => x.PupilID == pupilID).ToArray();
                 if (pupils.Length == 1)
                 {
-                    dd["BranchKey"] = pupils[0].BranchKey;
+                    parameters["BranchKey"] = pupils[0].BranchKey;
                     SelectedChildren.Add(pupils[0]);
                 }
-                dd["ObsID"] = "";
-                string JSONString = JsonConvert.SerializeObject(dd, Formatting.Indented);
+                parameters["ObsID"] = "";
+                string JSONString = JsonConvert.SerializeObject(parameters, Formatting.Indented);
 
                 Dictionary<string, object> allData = await NetHttp.Instance.CallPost("portfolio", JSONString);
 
-                string ret = null;
                 // Returning here leaves ObservationList and the cached file as they were, so the
                 // previous portfolio stays on screen.
                 if (allData.ContainsKey("error"))
                 {
-                    ret = allData["error"] as string;
-                    return ret;
+                    return allData["error"] as string;
                 }
 
                 string data = allData["data"] as string;
@@ -106,111 +104,107 @@ namespace LearningDiary
                 foreach (var i in jObj["ObsTable"])
                 {
                     JObject json = (JObject)i;
-                    ObsTable task = new ObsTable();
+                    ObsTable row = new ObsTable();
                     // Explicit JToken casts throw when a field is missing or null, so one bad row
                     // aborts the whole load.
-                    task.ObsID = (int)(json["ObsID"]);
-                    task.ObsPupilName = json["ObsPupilName"].ToString();
-                    task.ObsPupilID = (int)json["ObsPupilID"];
-                    task.ObsDate = json["ObsDate"].ToString();
-                    task.ObsTitle = json["ObsTitle"].ToString();
-                    task.ObsAuthor = json["ObsAuthor"].ToString();
-                    task.ObsClass = json["ObsClass"].ToString();
-                    obs.Add(task);
+                    row.ObsID = (int)(json["ObsID"]);
+                    row.ObsPupilName = json["ObsPupilName"].ToString();
+                    row.ObsPupilID = (int)json["ObsPupilID"];
+                    row.ObsDate = json["ObsDate"].ToString();
+                    row.ObsTitle = json["ObsTitle"].ToString();
+                    row.ObsAuthor = json["ObsAuthor"].ToString();
+                    row.ObsClass = json["ObsClass"].ToString();
+                    obs.Add(row);
                 }
 
                 List<ObsDetailTable> obsDetails = new List<ObsDetailTable>();
                 foreach (var i in jObj["ObsDetailTable"])
                 {
                     JObject json = (JObject)i;
-                    ObsDetailTable task = new ObsDetailTable();
-                    task.ObsID = (int)json["ObsID"];
-                    task.ObsDetailID = (int)json["ObsDetailID"];
-                    task.ObsDetailText = json["ObsDetailText"].ToString();
-                    obsDetails.Add(task);
+                    ObsDetailTable row = new ObsDetailTable();
+                    row.ObsID = (int)json["ObsID"];
+                    row.ObsDetailID = (int)json["ObsDetailID"];
+                    row.ObsDetailText = json["ObsDetailText"].ToString();
+                    obsDetails.Add(row);
                 }
 
                 List<ObsPhotoTable> photos = new List<ObsPhotoTable>();
                 foreach (var i in jObj["ObsPhotoTable"])
                 {
                     JObject json = (JObject)i;
-                    ObsPhotoTable task = new ObsPhotoTable();
-                    task.ObsDetailID = (int)json["ObsDetailID"];
-                    task.PhotoID = (int)json["PhotoID"];
-                    task.PhotoTypeID = (int)json["PhotoTypeID"];
-                    task.PhotoThumbnailPath = (string)json["PhotoThumbnailPath"];
-                    if (task.PhotoThumbnailPath == null) // either we have a thumb or this photo type is not supported yet
+                    ObsPhotoTable row = new ObsPhotoTable();
+                    row.ObsDetailID = (int)json["ObsDetailID"];
+                    row.PhotoID = (int)json["PhotoID"];
+                    row.PhotoTypeID = (int)json["PhotoTypeID"];
+                    row.PhotoThumbnailPath = (string)json["PhotoThumbnailPath"];
+                    if (row.PhotoThumbnailPath == null) // either we have a thumb or this photo type is not supported yet
                     {
-                        task.ImageSource = null;
+                        row.ImageSource = null;
                     }
                     else
                     {
-                        GetThumbnail(task, pupils.FirstOrDefault()?.BranchKey);
+                        GetThumbnail(row, pupils.FirstOrDefault()?.BranchKey);
                     }
-                    photos.Add(task);
+                    photos.Add(row);
                 }
 
                 List<ObsCommentTable> comments = new List<ObsCommentTable>();
                 foreach (var i in jObj["ObsCommentTable"])
                 {
                     JObject json = (JObject)i;
-                    ObsCommentTable task = new ObsCommentTable();
-                    task.CommentPupilID = (int)json["CommentPupilID"];
-                    task.CommentObsID = (int)json["CommentObsID"];
-                    task.CommentDate = json["CommentDate"].ToString();
-                    task.CommentUserName = json["CommentUserName"].ToString();
-                    task.CommentDescription = json["CommentDescription"].ToString();
-                    comments.Add(task);
+                    ObsCommentTable row = new ObsCommentTable();
+                    row.CommentPupilID = (int)json["CommentPupilID"];
+                    row.CommentObsID = (int)json["CommentObsID"];
+                    row.CommentDate = json["CommentDate"].ToString();
+                    row.CommentUserName = json["CommentUserName"].ToString();
+                    row.CommentDescription = json["CommentDescription"].ToString();
+                    comments.Add(row);
                 }
 
                 List<ObsNextStepTable> nextSteps = new List<ObsNextStepTable>();
                 foreach (var i in jObj["ObsNextStepTable"])
                 {
                     JObject json = (JObject)i;
-                    ObsNextStepTable task = new ObsNextStepTable();
-                    task.NextStepPupilID = (int)json["NextStepPupilID"];
-                    task.NextStepObsID = (int)json["NextStepObsID"];
-                    task.NextStepDate = json["NextStepDate"].ToString();
-                    task.NextStepText = json["NextStepText"].ToString();
-                    task.NextStepComplete = (bool)json["NextStepComplete"];
-                    nextSteps.Add(task);
+                    ObsNextStepTable row = new ObsNextStepTable();
+                    row.NextStepPupilID = (int)json["NextStepPupilID"];
+                    row.NextStepObsID = (int)json["NextStepObsID"];
+                    row.NextStepDate = json["NextStepDate"].ToString();
+                    row.NextStepText = json["NextStepText"].ToString();
+                    row.NextStepComplete = (bool)json["NextStepComplete"];
+                    nextSteps.Add(row);
                 }
 
                 List<ObsAssessmentTable> assesses = new List<ObsAssessmentTable>();
                 foreach (var i in jObj["ObsAssessmentTable"])
                 {
                     JObject json = (JObject)i;
-                    ObsAssessmentTable task = new ObsAssessmentTable();
-                    task.AssessmentObsID = (int)json["AssessmentObsID"];
-                    task.AssessmentDate = json["AssessmentDate"].ToString();
-                    task.AssessmentArea = json["AssessmentArea"].ToString();
-                    task.AssessmentCategory = json["AssessmentCategory"].ToString();
-                    task.AssessmentLevel = json["AssessmentLevel"].ToString();
-                    task.AssessmentOutcome = json["AssessmentOutcome"].ToString();
-                    string assessAchieveStr = json["AssessmentAchievement"].ToString();
+                    ObsAssessmentTable row = new ObsAssessmentTable();
+                    row.AssessmentObsID = (int)json["AssessmentObsID"];
+                    row.AssessmentDate = json["AssessmentDate"].ToString();
+                    row.AssessmentArea = json["AssessmentArea"].ToString();
+                    row.AssessmentCategory = json["AssessmentCategory"].ToString();
+                    row.AssessmentLevel = json["AssessmentLevel"].ToString();
+                    row.AssessmentOutcome = json["AssessmentOutcome"].ToString();
                     // Expects a hex colour string such as "#FF0000", which becomes red.
-                    Color assessAchieve = Color.FromHex(assessAchieveStr);
-
-                    task.AssessmentAchievement = assessAchieve;
-                    assesses.Add(task);
+                    row.AssessmentAchievement = Color.FromHex(json["AssessmentAchievement"].ToString());
+                    assesses.Add(row);
                 }
 
-                List<ObsLikeTable> obsLinks = new List<ObsLikeTable>();
-                JToken JVal = jObj["ObsLikeTable"];
+                List<ObsLikeTable> obsLikes = new List<ObsLikeTable>();
                 var settings = DatabaseManager.GetSettings();
 
-                foreach (var i in JVal)
+                foreach (var i in jObj["ObsLikeTable"])
                 {
                     JObject json = (JObject)i;
-                    ObsLikeTable task = new ObsLikeTable();
-                    task.ObsID = (int)json["ObsID"];
-                    task.ObsUserGuid = json["ObsUserID"].ToString();
+                    ObsLikeTable row = new ObsLikeTable();
+                    row.ObsID = (int)json["ObsID"];
+                    row.ObsUserGuid = json["ObsUserID"].ToString();
 
                     // Only likes by the signed-in user are kept, so IsLike reflects this user's
                     // own like rather than anyone's.
-                    if (task.ObsUserGuid == settings.UserGUID)
+                    if (row.ObsUserGuid == settings.UserGUID)
                     {
-                        obsLinks.Add(task);
+                        obsLikes.Add(row);
                     }
                 }
 
@@ -237,7 +231,7 @@ namespace LearningDiary
                                 join comment in comments on a.ObsID equals comment.CommentObsID into commentsj
                                 join assess in assesses on a.ObsID equals assess.AssessmentObsID into assessj
                                 join nextStep in nextSteps on a.ObsID equals nextStep.NextStepObsID into nextStepsj
-                                join obsLink in obsLinks on a.ObsID equals obsLink.ObsID into obsLinkj
+                                join obsLike in obsLikes on a.ObsID equals obsLike.ObsID into obsLikej
                                 select new
                                 {
                                     ObsID = a.ObsID,
@@ -251,41 +245,41 @@ namespace LearningDiary
                                     ObsComments = commentsj,
                                     ObsAssesses = assessj,
                                     ObsNextSteps = nextStepsj,
-                                    ObsLinks = obsLinkj,
+                                    ObsLikes = obsLikej,
                                 };
 
                 ObservationList.Clear();
 
-                foreach (var aa in innerJoin)
+                foreach (var joined in innerJoin)
                 {
                     ObsTableForView ob = new ObsTableForView();
-                    ob.ObsID = aa.ObsID;
-                    ob.ObsPupilName = aa.ObsPupilName;
-                    ob.ObsPupilID = aa.ObsPupilID;
-                    ob.ObsDate = aa.ObsDate;
-                    ob.ObsTitle = aa.ObsTitle;
-                    ob.ObsAuthor = aa.ObsAuthor;
-                    ob.ObsClass = aa.ObsClass;
-                    ob.ObsComment = aa.ObsDetails.ObsDetailText;
-                    foreach (var ph in aa.ObsDetails.Photos)
+                    ob.ObsID = joined.ObsID;
+                    ob.ObsPupilName = joined.ObsPupilName;
+                    ob.ObsPupilID = joined.ObsPupilID;
+                    ob.ObsDate = joined.ObsDate;
+                    ob.ObsTitle = joined.ObsTitle;
+                    ob.ObsAuthor = joined.ObsAuthor;
+                    ob.ObsClass = joined.ObsClass;
+                    ob.ObsComment = joined.ObsDetails.ObsDetailText;
+                    foreach (var ph in joined.ObsDetails.Photos)
                     {
                         ob.Medias.Add(ph);
                     }
-                    foreach (var comm in aa.ObsComments)
+                    foreach (var comm in joined.ObsComments)
                     {
                         ob.Comments.Add(comm);
                     }
-                    foreach (var assess in aa.ObsAssesses)
+                    foreach (var assess in joined.ObsAssesses)
                     {
                         ob.Assessments.Add(assess);
                     }
-                    foreach (var nextStep in aa.ObsNextSteps)
+                    foreach (var nextStep in joined.ObsNextSteps)
                     {
                         ob.NextSteps.Add(nextStep);
                     }
                     // True when at least one like row survives the filter by the current user's
                     // GUID.
-                    ob.IsLike = aa.ObsLinks.Count() > 0 ? true : false;
+                    ob.IsLike = joined.ObsLikes.Count() > 0;
                     ObservationList.Add(ob);
                 }
                 try
@@ -309,7 +303,7 @@ namespace LearningDiary
                 {
 
                 }
-                return ret;
+                return null;
             }
             else
             {
@@ -323,10 +317,10 @@ namespace LearningDiary
                     portfolioPath = Path.Combine(rootPath, portfolioPath);
                     if (media.IsExist(portfolioPath))
                     {
-                        using (var filStr = media.GetFileStream(portfolioPath))
+                        using (var fileStream = media.GetFileStream(portfolioPath))
                         {
-                            byte[] buffer = new byte[filStr.Length];
-                            filStr.Read(buffer, 0, (int)filStr.Length);
+                            byte[] buffer = new byte[fileStream.Length];
+                            fileStream.Read(buffer, 0, (int)fileStream.Length);
                             // Halving the byte count undoes the two-bytes-per-char layout written
                             // above.
                             char[] chars = new char[buffer.Length / sizeof(char)];
@@ -384,29 +378,29 @@ namespace LearningDiary
                     photo.ImageSource = null;
                     return;
                 }
-                var rootPath = DependencyService.Get<IMediaManager>();
-                var newPath = rootPath.GetMediaDirectory();
+                var mediaManager = DependencyService.Get<IMediaManager>();
+                var newPath = mediaManager.GetMediaDirectory();
                 newPath = Path.Combine(newPath, photo.PhotoThumbnailPath);
                 // A thumbnail already on disk is reused without any server call.
-                if (rootPath.IsExist(newPath))
+                if (mediaManager.IsExist(newPath))
                 {
                     photo.ImageSource = ImageSource.FromFile(newPath);
                 }
                 else if (branchKey != null)
                 {
-                    Dictionary<String, Object> dd = new Dictionary<String, Object>();
-                    dd.Add("BranchKey", branchKey);
-                    dd.Add("FileName", photo.PhotoThumbnailPath);
-                    string JSONString = JsonConvert.SerializeObject(dd, Formatting.Indented);
+                    Dictionary<String, Object> parameters = new Dictionary<String, Object>();
+                    parameters.Add("BranchKey", branchKey);
+                    parameters.Add("FileName", photo.PhotoThumbnailPath);
+                    string JSONString = JsonConvert.SerializeObject(parameters, Formatting.Indented);
                     using (HttpWebResponse image = await NetHttp.Instance.SendRequest("/thumbnail", "POST", JSONString))
                     {
                         if (image.StatusCode == HttpStatusCode.OK)
                         {
                             BinaryReader reader = new BinaryReader(image.GetResponseStream());
-                            byte[] myByteArray = reader.ReadBytes((int)image.ContentLength);
+                            byte[] bytes = reader.ReadBytes((int)image.ContentLength);
                             // Saved to the same path checked above, so the next load finds it on
                             // disk.
-                            rootPath.Write(newPath, myByteArray, 0, myByteArray.Length);
+                            mediaManager.Write(newPath, bytes, 0, bytes.Length);
                             photo.ImageSource = ImageSource.FromFile(newPath);
                         }
                     }
