@@ -110,9 +110,9 @@ namespace LearningDiary
 
                         // Only observations marked for sending that have at least one pupil are
                         // queued.
-                        var unsyncObservations = DatabaseManager.GetAllObservation().Where(o => o.IsNeedSent && o.Pupils?.Count > 0);
+                        var unsentObservations = DatabaseManager.GetAllObservation().Where(o => o.IsNeedSent && o.Pupils?.Count > 0);
 
-                        foreach (var observation in unsyncObservations)
+                        foreach (var observation in unsentObservations)
                         {
                             PortfolioViewModel.Instance.UnsentObservations.Add(observation);
                             (navPage.CurrentPage as ObservationListPage)?.updateSentStatus();

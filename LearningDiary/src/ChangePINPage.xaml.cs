@@ -114,7 +114,7 @@ namespace LearningDiary
         /// <summary>
         /// Wired to TextChanged on all three entries, so the button state follows every keystroke.
         /// </summary>
-        void FieldCompleted(object sender, TextChangedEventArgs e)
+        void FieldChanged(object sender, TextChangedEventArgs e)
         {
             SetButton.IsEnabled = ValidateForm();
         }

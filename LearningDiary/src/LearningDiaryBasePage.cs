@@ -84,10 +84,10 @@ namespace LearningDiary
 						await DisplayAlert("Allow camera access", "The application needs access to the camera in order to take photos and video.", "OK");
 					}
 
-					var status2 = await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.Camera);
+					var results = await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.Camera);
 					// The request result replaces the checked status, so the check below sees the
 					// user's answer.
-					status = status2[Plugin.Permissions.Abstractions.Permission.Camera];
+					status = results[Plugin.Permissions.Abstractions.Permission.Camera];
 				}
 
 				if (status != Plugin.Permissions.Abstractions.PermissionStatus.Granted)
@@ -126,12 +126,12 @@ namespace LearningDiary
 				return;
 			}			
 
-			var photoFile = new Plugin.Media.Abstractions.StoreCameraMediaOptions
+			var photoOptions = new Plugin.Media.Abstractions.StoreCameraMediaOptions
 			{
 				SaveToAlbum = true
 			};
 			// The returned file is discarded; the photo is kept only through SaveToAlbum.
-			await MediaService.TakePhotoAsync(photoFile);
+			await MediaService.TakePhotoAsync(photoOptions);
 		}   
 
 		/// <summary>

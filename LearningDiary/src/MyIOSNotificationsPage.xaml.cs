@@ -34,10 +34,10 @@ namespace LearningDiary
 			Settings _settings = DatabaseManager.GetSettings();
 			PrevNotificationFlag = _settings.NotificationFlags;
 
-			check1.IsToggled = ((PrevNotificationFlag & 0x1) != 0);
-			check2.IsToggled = ((PrevNotificationFlag & 0x2) != 0);
-			check3.IsToggled = ((PrevNotificationFlag & 0x4) != 0);
-			check4.IsToggled = ((PrevNotificationFlag & 0x8) != 0);
+			newObservationsCheck.IsToggled = ((PrevNotificationFlag & 0x1) != 0);
+			endOfTermCheck.IsToggled = ((PrevNotificationFlag & 0x2) != 0);
+			myVoiceCheck.IsToggled = ((PrevNotificationFlag & 0x4) != 0);
+			schoolNotificationCheck.IsToggled = ((PrevNotificationFlag & 0x8) != 0);
 		}
 
 		async void BackButton_Clicked(object sender, EventArgs args)
@@ -54,9 +54,10 @@ namespace LearningDiary
 
 		async void SaveButtonClicked(object sender, EventArgs args) 
 		{
-			// Bit layout: check1=1, check2=2, check3=4, check4=8, matching the masks read in the
-			// constructor; check1 and check3 on gives 5.
-			NewNotificationFlag = (check1.IsToggled ? 1 : 0) + (check2.IsToggled ? 2 : 0) + (check3.IsToggled ? 4 : 0) + (check4.IsToggled ? 8 : 0);
+			// Bit layout: newObservationsCheck=1, endOfTermCheck=2, myVoiceCheck=4,
+			// schoolNotificationCheck=8, matching the masks read in the constructor;
+			// newObservationsCheck and myVoiceCheck on gives 5.
+			NewNotificationFlag = (newObservationsCheck.IsToggled ? 1 : 0) + (endOfTermCheck.IsToggled ? 2 : 0) + (myVoiceCheck.IsToggled ? 4 : 0) + (schoolNotificationCheck.IsToggled ? 8 : 0);
 			// Unchanged flags skip the server call and just close the page.
 			if (NewNotificationFlag == PrevNotificationFlag)
 			{

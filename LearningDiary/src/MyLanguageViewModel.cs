@@ -19,7 +19,7 @@ namespace LearningDiary
 				{
 				 new MenuModel { TargetType = null, Name = AppResources.SignOut},
 				 new MenuModel { TargetType = typeof(UserGuidePage), Name =AppResources.UserGuide }
-				};;
+				};
 
 			Languages = new ObservableCollection<string> { 
 								"logo",

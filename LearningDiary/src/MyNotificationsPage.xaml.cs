@@ -46,14 +46,14 @@ namespace LearningDiary
 
             // Each box owns one bit, matching its StyleId in the XAML: observations 1, end of term
             // 2, the child's own entries 4, notices 8.
-            check1.Checked = ((PrevNotificationFlag & (1)) != 0);
-            check2.Checked = ((PrevNotificationFlag & (2)) != 0);
-            check3.Checked = ((PrevNotificationFlag & (4)) != 0);
-            check4.Checked = ((PrevNotificationFlag & (8)) != 0);
+            newObservationsCheck.Checked = ((PrevNotificationFlag & (1)) != 0);
+            endOfTermCheck.Checked = ((PrevNotificationFlag & (2)) != 0);
+            myVoiceCheck.Checked = ((PrevNotificationFlag & (4)) != 0);
+            schoolNotificationCheck.Checked = ((PrevNotificationFlag & (8)) != 0);
 
             // Rebuild the baseline from the four boxes so that stored bits above 8 are dropped.
             // Save then compares only bits 1, 2, 4 and 8, e.g. a stored 19 becomes 3.
-            PrevNotificationFlag = (check1.Checked ? 1 : 0) + (check2.Checked ? 2 : 0) + (check3.Checked ? 4 : 0) + (check4.Checked ? 8 : 0);
+            PrevNotificationFlag = (newObservationsCheck.Checked ? 1 : 0) + (endOfTermCheck.Checked ? 2 : 0) + (myVoiceCheck.Checked ? 4 : 0) + (schoolNotificationCheck.Checked ? 8 : 0);
         }
 
         private async void BackButton_Clicked(object sender, EventArgs args)
@@ -71,7 +71,7 @@ namespace LearningDiary
         /// </summary>
         async void SaveButtonClicked(object sender, EventArgs args)
         {
-            NewNotificationFlag = (check1.Checked ? 1 : 0) + (check2.Checked ? 2 : 0) + (check3.Checked ? 4 : 0) + (check4.Checked ? 8 : 0);
+            NewNotificationFlag = (newObservationsCheck.Checked ? 1 : 0) + (endOfTermCheck.Checked ? 2 : 0) + (myVoiceCheck.Checked ? 4 : 0) + (schoolNotificationCheck.Checked ? 8 : 0);
 
             // If nothing changed, close the page without calling the server.
             if (NewNotificationFlag == PrevNotificationFlag)
@@ -80,17 +80,17 @@ namespace LearningDiary
                 return;
             }
 
-            Dictionary<string, object> temp = new Dictionary<string, object>();
-            temp.Add("NotificationValue", NewNotificationFlag);
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+            parameters.Add("NotificationValue", NewNotificationFlag);
 
-            string str = JsonConvert.SerializeObject(temp, Formatting.Indented);
+            string json = JsonConvert.SerializeObject(parameters, Formatting.Indented);
 
             App.showActivity("");
 
             // The continuation runs on the UI context so the alerts and navigation happen on the
             // main thread. The local setting is written only after the server reply has no "error"
             // key, so a failed call keeps the old flags.
-            await NetHttp.Instance.CallPost("notificationsetting", str).ContinueWith(async (t) =>
+            await NetHttp.Instance.CallPost("notificationsetting", json).ContinueWith(async (t) =>
             {
                 App.hideActivity();
 

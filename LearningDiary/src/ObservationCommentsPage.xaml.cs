@@ -35,8 +35,8 @@ namespace LearningDiary
             // earlier comments.
             if (!App.IsConnected())
             {
-                Comments1.IsVisible = false;
-                Comments2.IsVisible = false;
+                AuthorChoice.IsVisible = false;
+                CommentInput.IsVisible = false;
             }
 
             // The ListView's ItemsSource="{Binding}" binds directly to this collection.

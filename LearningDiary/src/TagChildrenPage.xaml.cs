@@ -22,7 +22,7 @@ namespace LearningDiary
                 _selectedChildren = value;
                 // The ticks follow the IDs in the new collection; a null value leaves the current
                 // ticks unchanged.
-                updatCheckStatus();
+                updateCheckStatus();
             }
         }
 
@@ -180,13 +180,12 @@ namespace LearningDiary
                 selectedPupil.IsSelected = !selectedPupil.IsSelected;
             }
 
-            var xamarinListView = (sender as ListView);
             // Clearing the selection removes the row highlight; the tick image bound to IsSelected
             // is the only visible selection.
-            xamarinListView.SelectedItem = null;
+            (sender as ListView).SelectedItem = null;
         }
 
-        void updatCheckStatus()
+        void updateCheckStatus()
         {
             if (SelectedChildren == null)
             {

@@ -10,7 +10,7 @@ using Xunit;
 namespace LearningDiary.Tests
 {
     /// <summary>
-    /// J8 portfolio, J9 like, J10 comments, J11 next steps and assessments, J12 image viewer.
+    /// Portfolio, like, comments, next steps and assessments, image viewer.
     /// </summary>
     public class PortfolioTests
     {
@@ -104,7 +104,7 @@ namespace LearningDiary.Tests
                 var page = (ObservationCommentsPage)PopupNavigation.Instance.PopupStack.Last();
                 Assert.Same(observation.Comments, app.OnMain(() => page.BindingContext));
 
-                var save = app.OnMain(() => page.FindByName<View>("Comments2").Descendants().OfType<View>().First(v => v.GestureRecognizers.Count > 0));
+                var save = app.OnMain(() => page.FindByName<View>("CommentInput").Descendants().OfType<View>().First(v => v.GestureRecognizers.Count > 0));
                 Flows.Tap(app, save);
                 Assert.True(app.WaitUntil(() => app.Dialogs.Any(d => d.Title == AppResources.Comment && d.Message == AppResources.FillAllFields)));
 
@@ -130,7 +130,7 @@ namespace LearningDiary.Tests
                 Flows.Tap(app, Tappable(app, observation, null));
                 Assert.True(app.WaitUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is ObservationCommentsPage));
                 var page = (ObservationCommentsPage)PopupNavigation.Instance.PopupStack.Last();
-                Assert.False(app.OnMain(() => page.FindByName<View>("Comments1").IsVisible || page.FindByName<View>("Comments2").IsVisible));
+                Assert.False(app.OnMain(() => page.FindByName<View>("AuthorChoice").IsVisible || page.FindByName<View>("CommentInput").IsVisible));
                 app.RunOnMain(() => Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(page.Navigation)).Wait();
             }
         }

@@ -9,7 +9,7 @@ using Xunit;
 namespace LearningDiary.Tests
 {
     /// <summary>
-    /// J15 my preferences: my details, my notifications, change PIN.
+    /// My preferences: my details, my notifications, change PIN.
     /// </summary>
     public class PreferencesTests
     {
@@ -117,9 +117,9 @@ namespace LearningDiary.Tests
                 Flows.Click(app, preferences.FindByName<Button>("MyNotificationsButton"));
                 Assert.True(app.WaitUntil(() => app.CurrentPage is MyNotificationsPage));
                 int flags = app.OnMain(() => DatabaseManager.GetSettings().NotificationFlags);
-                Assert.Equal((flags & 2) != 0, app.OnMain(() => app.Named<CheckBox>("check2").Checked));
+                Assert.Equal((flags & 2) != 0, app.OnMain(() => app.Named<CheckBox>("endOfTermCheck").Checked));
 
-                app.OnMain(() => app.Named<CheckBox>("check2").Checked = (flags & 2) == 0);
+                app.OnMain(() => app.Named<CheckBox>("endOfTermCheck").Checked = (flags & 2) == 0);
                 string token = NetHttp.Instance.AccessToken;
                 NetHttp.Instance.AccessToken = "not-a-token";
                 Save(app);
@@ -133,7 +133,7 @@ namespace LearningDiary.Tests
 
                 Flows.Click(app, preferences.FindByName<Button>("MyNotificationsButton"));
                 Assert.True(app.WaitUntil(() => app.CurrentPage is MyNotificationsPage));
-                app.OnMain(() => app.Named<CheckBox>("check2").Checked = (flags & 2) != 0);
+                app.OnMain(() => app.Named<CheckBox>("endOfTermCheck").Checked = (flags & 2) != 0);
                 Save(app);
                 Assert.True(app.WaitUntil(() => app.CurrentPage is MyPreferencesPage && DatabaseManager.GetSettings().NotificationFlags == flags));
             }
