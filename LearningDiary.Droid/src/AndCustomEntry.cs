@@ -18,10 +18,10 @@ namespace LearningDiary.Droid
 
             // The cast throws if this renderer is attached to an Entry that is not a CustomEntry;
             // the null check after it only covers a missing element.
-            var _entry = (CustomEntry)Element;
-            if (Control != null && _entry != null)
+            var entry = (CustomEntry)Element;
+            if (Control != null && entry != null)
             {
-                SetReturnType(_entry);
+                SetReturnType(entry);
 
                 // A handler is added on every element change, so a reused control can raise
                 // Completed more than once per key press.
@@ -29,11 +29,11 @@ namespace LearningDiary.Droid
                 {
                     // Only Next keeps focus, so the keyboard stays open for the following field;
                     // every other action drops focus and closes it.
-                    if (_entry.ReturnType != ReturnType.Next)
+                    if (entry.ReturnType != ReturnType.Next)
                     {
-                        _entry.Unfocus();
+                        entry.Unfocus();
                     }
-                    _entry.InvokeCompleted();
+                    entry.InvokeCompleted();
                 };
             }
         }

@@ -22,7 +22,7 @@ namespace LearningDiary.Droid
             if (_ci == null)
             {
                 Java.Util.Locale androidLocale = Java.Util.Locale.Default;
-                _setLocal(androidLocale);
+                SetCulture(androidLocale);
                 System.Console.WriteLine("android:" + androidLocale.ToString());
             }
             return _ci;
@@ -30,7 +30,7 @@ namespace LearningDiary.Droid
 
         public void SetLocale(string name)
         {
-            _setLocal(name);
+            SetCulture(name);
             // Sets both cultures so formatting and resource lookup follow the chosen language on
             // this thread only.
             Thread.CurrentThread.CurrentCulture = _ci;
@@ -39,19 +39,17 @@ namespace LearningDiary.Droid
 
         #endregion
 
-        private void _setLocal(Java.Util.Locale local)
+        private void SetCulture(Java.Util.Locale locale)
         {
             // Java locales print with underscores and a trailing script, as in zh_CN_#Hans; the
             // language tag is the form .NET cultures expect, zh-Hans-CN, with current codes.
-            var s = local.ToLanguageTag();
-            _setLocal(s);
+            SetCulture(locale.ToLanguageTag());
         }
 
-        private void _setLocal(string name)
+        private void SetCulture(string name)
         {
             // Throws CultureNotFoundException for a name .NET does not know.
-            CultureInfo ci = new CultureInfo(name);
-            _ci = ci;
+            _ci = new CultureInfo(name);
         }
     }
 }

@@ -142,8 +142,7 @@ namespace LearningDiary.Droid
 
         public string GetAppRootDirectory()
         {
-            string folder = System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            return folder; 
+            return System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
         }
 
         public string GetMediaDirectory()
@@ -197,7 +196,7 @@ namespace LearningDiary.Droid
             {
                 // API 18 is the minimum level for the converter path; older devices get a plain
                 // copy, which throws if the target already exists.
-                if ((int)Android.OS.Build.VERSION.SdkInt < 18)
+                if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.JellyBeanMr2)
                 {
                     File.Copy(from, to); 
                 }
@@ -205,11 +204,11 @@ namespace LearningDiary.Droid
                 {
                     UserDialogs.Instance.ShowLoading("Processing Video");   
                     Java.IO.File target = new Java.IO.File(from); 
-                    VideoConverter conv = new VideoConverter();
+                    VideoConverter converter = new VideoConverter();
                     int lastPercent = -1; 
                     // The progress callback can fire many times; tracking the last percent limits
                     // UI updates to one per whole percent.
-                    await conv.ConvertFileAsync(Forms.Context, target, to, null, (current, total) =>
+                    await converter.ConvertFileAsync(Forms.Context, target, to, null, (current, total) =>
                     {
                         // For example, current 1234 of total 5000 rounds to 0.25, giving 25.
                         int percent = (int)(decimal.Round((decimal)current / total, 2) * 100); 
@@ -315,8 +314,8 @@ namespace LearningDiary.Droid
         public async Task SaveVideo(string path, byte[] array)
         {
             WriteFile(path, array);
-            VideoConverter conv = new VideoConverter();
-            await conv.TranscodeToBaseLine(Forms.Context, new Java.IO.File(path), null, null);
+            VideoConverter converter = new VideoConverter();
+            await converter.TranscodeToBaseLine(Forms.Context, new Java.IO.File(path), null, null);
         }
 
         public void WriteFile(string path, byte[] array)
@@ -331,13 +330,13 @@ namespace LearningDiary.Droid
         public void SaveToAlbum(string src)
         {
             // Any failure is passed on to the caller; the streams opened before it are closed.
-            string full_path; 
+            string fullPath; 
             string dst=GetSystemVideoDirectory();
             try
             {
-                string file_name = Path.GetFileName(src); 
-                full_path = Path.Combine(dst, file_name);
-                using FileStream outStream = File.Create(full_path);
+                string fileName = Path.GetFileName(src); 
+                fullPath = Path.Combine(dst, fileName);
+                using FileStream outStream = File.Create(fullPath);
                 // src must be a URI string the content resolver can open, not a plain path.
                 using Stream inStream = global::Android.App.Application.Context.ContentResolver.OpenInputStream(global::Android.Net.Uri.Parse(src)); 
                 inStream.CopyTo(outStream);
@@ -345,7 +344,7 @@ namespace LearningDiary.Droid
                 outStream.Close();
                 inStream.Close();
                 // Scanning makes the copied video show up in the gallery.
-                global::Android.Media.MediaScannerConnection.ScanFile(global::Android.App.Application.Context, new string[] { full_path }, null, null);
+                global::Android.Media.MediaScannerConnection.ScanFile(global::Android.App.Application.Context, new string[] { fullPath }, null, null);
                 return; 
             }
             catch(Exception)

@@ -21,16 +21,16 @@ namespace LearningDiary.Droid
             {
                 // Writes to public external storage, which needs storage and microphone
                 // permissions granted beforehand.
-                string rootAddrees = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "ILDDirectory");
-                string dir_audio = Path.Combine(rootAddrees, "ILDAudios");
-                if (!Directory.Exists(dir_audio))
+                string rootAddress = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "ILDDirectory");
+                string audioDirectory = Path.Combine(rootAddress, "ILDAudios");
+                if (!Directory.Exists(audioDirectory))
                 {
-                    Directory.CreateDirectory(dir_audio);
+                    Directory.CreateDirectory(audioDirectory);
                 }
                 // The name uses a .mp3 extension, but the content is AMR-NB in a 3GPP container.
                 // Second-resolution timestamps mean two starts within one second overwrite the
                 // same file.
-                string fullPath = Path.Combine(dir_audio, "audio" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".mp3");
+                string fullPath = Path.Combine(audioDirectory, "audio" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".mp3");
                 // The duration argument is ignored; recording runs until StopRecorder. A recorder
                 // left by an earlier start is released first.
                 recorder?.Release();

@@ -21,8 +21,7 @@ namespace LearningDiary.Droid
             // each call; callers own and must dispose it.
             var path = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), filename);
             // DateTime values are stored as ticks; changing this breaks reading existing rows.
-            var conn = new SQLiteConnection(path, storeDateTimeAsTicks: true);
-            return conn;
+            return new SQLiteConnection(path, storeDateTimeAsTicks: true);
         }
     }
 }
