@@ -11,7 +11,7 @@ using Xunit;
 namespace LearningDiary.Tests
 {
     /// <summary>
-    /// J13 home observation: write, add a photo, tag children, send now or later.
+    /// Home observation: write, add a photo, tag children, send now or later.
     /// </summary>
     public class HomeObservationTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace LearningDiary.Tests
 {
     /// <summary>
-    /// J6 main page and menu, J7 select child, J14 take photo or video, J16 sign out.
+    /// Main page and menu, select child, take photo or video, sign out.
     /// </summary>
     public class MainPageTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace LearningDiary.Tests
 {
     /// <summary>
-    /// J17 push notifications: registration, subscription and an incoming message.
+    /// Push notifications: registration, subscription and an incoming message.
     /// </summary>
     public class PushTests
     {

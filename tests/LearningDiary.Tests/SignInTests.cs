@@ -6,7 +6,7 @@ using Xunit;
 namespace LearningDiary.Tests
 {
     /// <summary>
-    /// J2 sign in, J3 set PIN, J4 unlock with PIN, J5 forgot PIN.
+    /// Sign in, set PIN, unlock with PIN, forgot PIN.
     /// </summary>
     public class SignInTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace LearningDiary.Tests
 {
     /// <summary>
-    /// J1 start: the first page, the platform implementations and the app's files.
+    /// Start: the first page, the platform implementations and the app's files.
     /// </summary>
     public class StartTests
     {
